@@ -1,0 +1,9 @@
+using System.Net.Http;
+
+namespace ValtaVik.Services.Utilities
+{
+    public interface IHttpClientHandlerFactory
+    {
+        HttpClientHandler GetInsecureHandler();
+    }
+}

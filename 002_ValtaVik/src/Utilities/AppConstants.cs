@@ -1,0 +1,15 @@
+namespace ValtaVik.Utilities
+{
+    public static class AppConstants
+    {
+        /// <summary>
+        /// Minimum number of digits a PIN may have.
+        /// </summary>
+        public const int PinCodeMinLenght = 4;
+        
+        /// <summary>
+        /// Presumably seconds.
+        /// </summary>
+        public const double ToastExistTime = 2.5;
+    }
+}

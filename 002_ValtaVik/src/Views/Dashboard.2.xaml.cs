@@ -1,0 +1,213 @@
+using System;
+using System.Globalization;
+using Syncfusion.ListView.XForms;
+using Syncfusion.SfChart.XForms;
+using Syncfusion.SfPullToRefresh.XForms;
+using Syncfusion.SfRating.XForms;
+using Syncfusion.XForms.Border;
+using ValtaVik.Controls;
+using ValtaVik.Services.Logging;
+using Xamarin.Forms;
+
+namespace ValtaVik.Views;
+
+public partial class Dashboard : CustomContentPage
+{
+	private static readonly ILog Log = new Log<Dashboard>();
+
+	public Dashboard()
+	{
+#region Refresh
+
+		var refreshView = new SfPullToRefresh();
+		// The view and the view model share IsRefreshing, so the spinner stops only when the view
+		// model resets the value.
+		refreshView.SetBinding(SfPullToRefresh.IsRefreshingProperty, "IsRefreshing.Value");
+		refreshView.SetBinding(SfPullToRefresh.RefreshCommandProperty, "PullToRefreshCommand");
+
+#endregion
+
+#region Buttons
+
+		var b_settings = new Button { Text = "Settings" };
+		b_settings.SetBinding(Button.CommandProperty, "OpenSettingsCommand");
+
+		var bell = new ImageButton();
+		bell.SetBinding(ImageButton.SourceProperty, "MailIcon.Value");
+		bell.SetBinding(ImageButton.CommandProperty, "OpenAnnouncementsAndSupportCommand");
+
+		var tappable_Refresh = new Button { Text = "Refresh" };
+		// This button runs the same command as the pull gesture, giving a refresh path that needs
+		// no pull.
+		tappable_Refresh.SetBinding(Button.CommandProperty, "PullToRefreshCommand");
+
+		var topbar = new StackLayout
+		{
+			Orientation = StackOrientation.Horizontal,
+			HorizontalOptions = LayoutOptions.End,
+			Children = { b_settings, bell, tappable_Refresh }
+		};
+
+#endregion
+
+		premiumNag = new SfBorder();
+		premiumNag.SetBinding(IsVisibleProperty, "ShowPremiumNag.Value");
+
+		var tappy_GoTo_Subscription_Page = new TapGestureRecognizer();
+		tappy_GoTo_Subscription_Page.SetBinding(TapGestureRecognizer.CommandProperty, "OpenSubscriptionPageCommand");
+		var premiumNagText = new Label { Text = "Upgrade to premium" };
+		premiumNagText.GestureRecognizers.Add(tappy_GoTo_Subscription_Page);
+
+		var tappy_closeButton = new Button { Text = "Close" };
+		tappy_closeButton.SetBinding(Button.CommandProperty, "ClosePremiumNagCommand");
+
+		premiumNag.Content = new StackLayout { Children = { premiumNagText, tappy_closeButton } };
+
+		RatingContainer = new SfBorder();
+		RatingContainer.SetBinding(IsVisibleProperty, "ShowRatingControl.Value");
+
+		var rating = new SfRating();
+		// The binding is two-way, so the chosen star value is written back to the view model,
+		// which decides through CanSubmitRating when the submit button is enabled.
+		rating.SetBinding(SfRating.ValueProperty, "RatingValue.Value", BindingMode.TwoWay);
+
+		var button_RatingSubmit = new Button { Text = "Submit" };
+		button_RatingSubmit.SetBinding(IsEnabledProperty, "CanSubmitRating.Value");
+		button_RatingSubmit.SetBinding(Button.CommandProperty, "SubmitRatingCommand");
+
+		RatingContainer.Content = new StackLayout { Children = { rating, button_RatingSubmit } };
+
+		FeedbackContainer = new SfBorder();
+		FeedbackContainer.SetBinding(IsVisibleProperty, "ShowFeedbackForm.Value");
+
+		var feedbackTap_Close = new Button { Text = "Close" };
+		feedbackTap_Close.SetBinding(Button.CommandProperty, "CloseFeedbackFormCommand");
+
+		var editor_FeedbackDescription = new Editor { AutoSize = EditorAutoSizeOption.TextChanges };
+		// The text is pushed to the view model on every change, so the submit command reads
+		// Feedback without a separate read step.
+		editor_FeedbackDescription.SetBinding(Editor.TextProperty, "Feedback.Value", BindingMode.TwoWay);
+
+		var feedbackTap_Submit = new Button { Text = "Submit" };
+		feedbackTap_Submit.SetBinding(Button.CommandProperty, "SubmitFeedbackFormCommand");
+
+		FeedbackContainer.Content = new StackLayout { Children = { feedbackTap_Close, editor_FeedbackDescription, feedbackTap_Submit } };
+
+		var chk_PriceSource = new CheckBox();
+		// The checkbox and the panel below bind to the same value, so ticking it shows the
+		// profit/loss panel at once.
+		chk_PriceSource.SetBinding(CheckBox.IsCheckedProperty, "EnablePriceComparison.Value", BindingMode.TwoWay);
+
+		var pnl_NetWorthInformation = new StackLayout();
+		pnl_NetWorthInformation.SetBinding(IsVisibleProperty, "EnablePriceComparison.Value");
+
+		var profitLossColor = new ProfitLossColorConverter();
+
+		var label_PNL = new Label();
+		label_PNL.SetBinding(Label.TextProperty, "PnL1Display");
+		// The text and the color come from different properties (the display string and the raw
+		// PnL1Value), so both must stay in step on the view model.
+		label_PNL.SetBinding(Label.TextColorProperty, "PnL1Value", converter: profitLossColor);
+
+		var label_PNL1 = new Label();
+		label_PNL1.SetBinding(Label.TextProperty, "PnL1DisplayPercent");
+		label_PNL1.SetBinding(Label.TextColorProperty, "PnL1Value", converter: profitLossColor);
+
+		var label_PNL_Text = new Label();
+		label_PNL_Text.SetBinding(Label.TextProperty, "PnL1Description");
+
+		pnl_NetWorthInformation.Children.Add(label_PNL);
+		pnl_NetWorthInformation.Children.Add(label_PNL1);
+		pnl_NetWorthInformation.Children.Add(label_PNL_Text);
+
+		var label_NetWorthText = new Label();
+		label_NetWorthText.SetBinding(Label.TextProperty, "TotalValuationText.Value");
+
+		var subHeader = new Label();
+		subHeader.SetBinding(Label.TextProperty, "AsOfString.Value");
+
+		var chart = new SfChart
+		{
+			PrimaryAxis = new CategoryAxis(),
+			SecondaryAxis = new NumericalAxis(),
+			HeightRequest = 200
+		};
+		chart.SetBinding(IsVisibleProperty, "ShowChart.Value");
+
+		var series = new LineSeries();
+		// The path goes through HistoricalData twice: the outer object holds a reactive property
+		// of the same name that carries the points.
+		series.SetBinding(ChartSeries.ItemsSourceProperty, "HistoricalData.HistoricalData.Value");
+		chart.Series.Add(series);
+
+        #region Binding Commands
+
+		var bAddPortfolio = new Button { Text = "Add portfolio" };
+		bAddPortfolio.SetBinding(Button.CommandProperty, "AddPortfolioCommand");
+		// Visibility follows ShowNoPortfoliosHelp, so the button appears only while the view model
+		// reports that the user has no portfolios.
+		bAddPortfolio.SetBinding(IsVisibleProperty, "ShowNoPortfoliosHelp.Value");
+
+        #endregion
+
+        #region Portfolio Tiles
+
+		ListView = new SfListView();
+		ListView.SetBinding(SfListView.ItemsSourceProperty, "Portfolios");
+		ListView.SetBinding(SfListView.TapCommandProperty, "PortfolioTapCommand");
+
+#endregion
+
+		var header = new StackLayout
+		{
+			Children =
+			{
+				topbar,
+				premiumNag,
+				RatingContainer,
+				FeedbackContainer,
+				label_NetWorthText,
+				subHeader,
+				chk_PriceSource,
+				pnl_NetWorthInformation,
+				chart,
+				bAddPortfolio
+			}
+		};
+
+		// The header row sizes to its content and the list takes the remaining height, which lets
+		// the list scroll on its own.
+		Grid = new Grid
+		{
+			RowDefinitions =
+			{
+				new RowDefinition { Height = GridLength.Auto },
+				new RowDefinition { Height = GridLength.Star }
+			}
+		};
+		Grid.Children.Add(header, 0, 0);
+		Grid.Children.Add(ListView, 0, 1);
+
+		// The pull-to-refresh view wraps the whole grid, so pulling anywhere on the page, header
+		// included, starts a refresh.
+		refreshView.PullableContent = Grid;
+		Content = refreshView;
+    }
+
+	private sealed class ProfitLossColorConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			// Only a boxed double below zero turns orange; zero, null or a value of any other
+			// numeric type (int, decimal) falls through to green.
+			return value is double pnl && pnl < 0 ? Color.Orange : Color.Green;
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			// The converter only feeds TextColor through one-way bindings, so the reverse
+			// direction is never needed.
+			throw new NotSupportedException();
+		}
+	}
+}
