@@ -1,4 +1,3 @@
-using ValtaVik.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 

@@ -10,11 +10,9 @@ using ValtaVik.Database.Portfolio;
 using ValtaVik.Events;
 using ValtaVik.Models.HistoricalData;
 using ValtaVik.Models.Settings;
-using ValtaVik.Models.Settings.Entries;
 using ValtaVik.Services.Logging;
 using ValtaVik.Services.MarketDataService;
 using ValtaVik.Services.Session;
-using ValtaVik.ThirdParty.AsyncEx;
 using ValtaVik.Utilities;
 using ValtaVik.Utilities.Extensions.ReactiveProperty;
 
@@ -174,7 +172,7 @@ namespace ValtaVik.Models
                 .CombineLatest(Portfolio.Currency,
                     (valuation, currency) => 
                         valuation.HasValue 
-                            ? StaticData.Currencies.ToUserPresentationText(valuation.Value, currency)
+                            ? Utilities.StaticData.Currencies.ToUserPresentationText(valuation.Value, currency)
                             : "")
                 .ToThreadSafeReadOnlyReactiveProperty();
         }
@@ -219,7 +217,7 @@ namespace ValtaVik.Models
         public double InitialLastPrice { get; set; }
         public ReactiveProperty<string> AutoKey { get; set; }
 
-        public bool IsCrypto => TradingExchangeCode == StaticData.Currencies.CryptoExchange;
+        public bool IsCrypto => TradingExchangeCode == Utilities.StaticData.Currencies.CryptoExchange;
         public ReactiveProperty<double> Quantity { get; private set; }
 
         public string TradingExchangeCode
@@ -293,9 +291,9 @@ namespace ValtaVik.Models
                     }
                 }
                 
-                // Listeners tell creation from edits by this type; Added is only sent on the first
+                // Listeners tell creation from edits by this type; Created is only sent on the first
                 // successful save.
-                var typeChange = isNew ? CollectionModificationType.Added : CollectionModificationType.Changed;
+                var typeChange = isNew ? CollectionModificationType.Created : CollectionModificationType.Modified;
                 var notification = new ModelModification<AssetModel>(typeChange, this);
                 _eventAggregator.GetEvent<AssetModificationEvent>().Publish(notification);
                 return true;

@@ -12,7 +12,6 @@ using Prism.Events;
 using Reactive.Bindings;
 using ValtaVik.Database.Portfolio;
 using ValtaVik.Events;
-using ValtaVik.Extensions;
 using ValtaVik.Models.HistoricalData;
 using ValtaVik.Models.Settings;
 using ValtaVik.Services.Logging;

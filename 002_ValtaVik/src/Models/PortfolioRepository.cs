@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Prism.Events;
 using ValtaVik.Database.Portfolio;
 using ValtaVik.Events;
-using ValtaVik.Extensions;
 using ValtaVik.Models.HistoricalData;
 using ValtaVik.Models.Settings;
 using ValtaVik.Services.Logging;

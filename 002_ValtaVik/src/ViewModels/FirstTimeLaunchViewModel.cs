@@ -39,13 +39,26 @@ namespace ValtaVik.ViewModels
         }
         
         public ReactiveProperty<string> Currency { get; set; }
-        public StaticData.CurrencyViewModel SelectedCurrency { get; set; }
+        public Utilities.StaticData.CurrencyViewModel SelectedCurrency
+        {
+            get => _selectedCurrency;
+            set
+            {
+                // The picker sets the selection; Currency carries it to Submit's check.
+                _selectedCurrency = value;
+                Currency.Value = value?.Code;
+            }
+        }
+
+        Utilities.StaticData.CurrencyViewModel _selectedCurrency;
         public ReactiveCommand SubmitCommand { get; }
 
         async void OnSubmit()
         {
-            // Reads SelectedCurrency, not the validated Currency text, so the view must bind a
-            // selection before Submit runs.
+            // The view executes the command directly, so its check is made here.
+            if (!SubmitCommand.CanExecute())
+                return;
+
             _settings.Currency.Value = SelectedCurrency.Code;
 
             // Short pause before navigating, giving the new setting time to take effect.

@@ -68,10 +68,10 @@ namespace ValtaVik.Services.Backup
 				portfolio.ExcludeFromTotal.Value = backupPortfolio.ExcludeFromTotal;
 				// Stored as an int in the file and cast back to the enum without checking the
 				// range.
-				portfolio.ShowNameOrTickers.Value = (Settings.ShowNameOrTickers)backupPortfolio.ShowNameOrTickers;
+				portfolio.ShowNameOrTickers.Value = (Models.Settings.ShowNameOrTickers)backupPortfolio.ShowNameOrTickers;
 				// The portfolio is saved before its assets are created, and only this save raises
 				// the collection changed event.
-				await portfolio.Save(raiseCollectionChangedEvent: true);
+				await portfolio.Save(fireUpdateNotifications: true);
 
 				foreach (var backupAsset in backupPortfolio.Assets)
 				{
@@ -82,7 +82,7 @@ namespace ValtaVik.Services.Backup
 					asset.AutoKey.Value = backupAsset.AutoKey;
 					asset.IsArchived.Value = backupAsset.IsArchived;
 					asset.Description.Value = backupAsset.Description;
-					await asset.Save(raiseCollectionChangedEvent: false);
+					await asset.Save(updateTodayValuation: false);
 
 					foreach (var backupValuation in backupAsset.Valuations)
 					{

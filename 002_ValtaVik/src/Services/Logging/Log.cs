@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using Microsoft.AppCenter.Crashes;
 using Reactive.Bindings;
 using Serilog;
 using Serilog.Context;

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Reactive.Linq;
-using Microsoft.AppCenter.Utils;
 using Reactive.Bindings;
 using ValtaVik.Database.Prices;
 using ValtaVik.Services.Logging;

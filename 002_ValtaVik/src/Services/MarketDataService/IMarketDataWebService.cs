@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SolroTor.Shared.API.GetLivePrice;
-using SolroTor.Shared.API.GetPrices;
 
 namespace ValtaVik.Services.MarketDataService
 {

@@ -5,7 +5,6 @@ using Prism.Navigation;
 using Reactive.Bindings;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using Microsoft.AppCenter.Utils;
 using ValtaVik.Services.Logging;
 using ValtaVik.Models;
 using ValtaVik.Models.HistoricalData;

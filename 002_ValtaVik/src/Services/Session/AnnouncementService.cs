@@ -61,7 +61,7 @@ namespace ValtaVik.Services.Session
 
         public IReadOnlyReactiveProperty<int> UnreadAnnouncements { get; }
 
-        public async Task ProcessAnnouncements(Announcement[] announcements)
+        public async Task ProcessAnnouncements(SolroTor.Shared.DTO.Sessions.Announcement[] announcements)
         {
             if (announcements == null || announcements.Length == 0)
             {

@@ -48,7 +48,7 @@ namespace ValtaVik.Services.Session
 
         public IObservable<MessageModel> NewMessages { get; }
 
-        public async Task ProcessMessages(Message[] messages, string installationId)
+        public async Task ProcessMessages(SolroTor.Shared.DTO.Sessions.Message[] messages, string installationId)
         {
             if (messages == null || messages.Length == 0)
             {

@@ -12,7 +12,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using SolroTor.Shared.DTO.Sessions;
 using SolroTor.Shared.Extensions;
-using SolroTor.Shared.Utilities.Json;
 using ValtaVik.Database.Portfolio;
 using ValtaVik.Models;
 using ValtaVik.Services.Logging;

@@ -13,8 +13,8 @@ namespace ValtaVik.Services.Slack
 {
     public class SlackService : ISlackService
     {
-        private const string SLACK_UPLOAD_URI = "https://slack.com/api/files.upload";
-        private const string SLACK_POST_URI = "https://slack.com/api/chat.postMessage";
+        private static string SLACK_UPLOAD_URI => Config.SlackUploadUrl;
+        private static string SLACK_POST_URI => Config.SlackPostUrl;
         private static readonly ILog Log = new Log<SlackService>();
         private readonly string _token = "<SLACK_BOT_TOKEN>";
 

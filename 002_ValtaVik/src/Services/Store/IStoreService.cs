@@ -12,7 +12,8 @@ namespace ValtaVik.Services.Store
     {
         None,
         PremiumMonthly,
-        PremiumYearly
+        PremiumYearly,
+        FreeLifetime
     }
     
     public interface IStoreService

@@ -270,7 +270,7 @@ namespace ValtaVik.Services.Store
                     purchase.PurchaseToken);
 
                 _settings.SubscriptionInfo.IsLastPurchaseAcknowledged = false;
-                _settings.SubscriptionInfo.SubscriptionState = SubscriptionState.NotAcknowledged;
+                _settings.SubscriptionInfo.SubscriptionState = SubscriptionState.PendingAcknowledgment;
                 _settings.Save();
 
                 Log.Info("Purchase completed successfully " + ToString(purchase));
@@ -278,10 +278,10 @@ namespace ValtaVik.Services.Store
                 _settings.SubscriptionInfo.IsLastPurchaseAcknowledged =
                     await inAppBilling.AcknowledgePurchaseAsync(purchase.PurchaseToken);
 
-                // A false result keeps the state NotAcknowledged, which lets the refresh below
+                // A false result keeps the state PendingAcknowledgment, which lets the refresh below
                 // retry.
                 if (_settings.SubscriptionInfo.IsLastPurchaseAcknowledged.Value)
-                    _settings.SubscriptionInfo.SubscriptionState = SubscriptionState.Acknowledged;
+                    _settings.SubscriptionInfo.SubscriptionState = SubscriptionState.PendingServerVerification;
 
                 _settings.Save();
 
@@ -320,7 +320,7 @@ namespace ValtaVik.Services.Store
             SubscriptionDetails subscriptionDetails;
 
             // Without a server validation nothing counts as premium, even when a local receipt
-            // exists as NotAcknowledged or Acknowledged.
+            // exists as PendingAcknowledgment or PendingServerVerification.
             if (subscriptionInfo is null ||
                 subscriptionInfo.ReceiptValidation is null)
             {
@@ -373,8 +373,8 @@ namespace ValtaVik.Services.Store
                 }
 
                 // AcknowledgePurchase returns true once the call completes, even if the store
-                // returned false; the state is still set to Acknowledged here.
-                subscriptionInfo.SubscriptionState = SubscriptionState.Acknowledged;
+                // returned false; the state is still set to PendingServerVerification here.
+                subscriptionInfo.SubscriptionState = SubscriptionState.PendingServerVerification;
                 _settings.Save();
             }
 

@@ -1,7 +1,5 @@
 using System.Net.Http;
 using System.Threading.Tasks;
-using SolroTor.Shared.API.GetLivePrice;
-using SolroTor.Shared.API.GetPrices;
 
 namespace ValtaVik.Services.Utilities
 {

@@ -1,7 +1,6 @@
 using Prism.Mvvm;
 using Reactive.Bindings;
 using Prism.Commands;
-using ValtaVik.Extensions;
 using Prism.Navigation;
 using ValtaVik.Navigation;
 using ValtaVik.Services.Logging;
