@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Headless;
 using Prism.Navigation;
 using ValtaVik.Example;
+using ValtaVik.Models;
 using ValtaVik.Tests.Server;
 using Xamarin.Forms;
 using Xunit;
@@ -29,12 +30,18 @@ namespace ValtaVik.Tests
 
         public Page CurrentPage => PageNavigationService.Top(App.MainPage);
 
-        public static async Task<TestApp> StartAsync(string dataFolder = null)
+        /// <summary>
+        /// Starts on a fresh data folder, or on the given one; a home currency given here is set as
+        /// the first launch would have set it.
+        /// </summary>
+        public static async Task<TestApp> StartAsync(string dataFolder = null, string homeCurrency = null)
         {
             StandInServer.EnsureStarted();
             HeadlessPlatform.Start();
             dataFolder ??= Directory.CreateTempSubdirectory("valtavik-").FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
+            if (homeCurrency != null)
+                new SettingsModel().Currency.Value = homeCurrency;
 
             var app = await HeadlessPlatform.InvokeAsync(() =>
             {
