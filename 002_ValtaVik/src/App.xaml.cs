@@ -6,6 +6,8 @@ using Serilog;
 using ValtaVik.Database.Application;
 using ValtaVik.Database.Portfolio;
 using ValtaVik.Database.Prices;
+using ValtaVik.Managers;
+using ValtaVik.Managers.Abstract;
 using ValtaVik.Models;
 using ValtaVik.Navigation;
 using ValtaVik.Services.Backup;
@@ -37,6 +39,8 @@ namespace ValtaVik
         protected override async void OnInitialized()
         {
             InitializeComponent();
+            // The dashboard's profit and loss colours, for the templates that look them up by key.
+            Resources.Add("PnlToTextColorConverter", new Dashboard.ProfitLossColorConverter());
 
             Container.Resolve<ILogService>().Initialize(Container.Resolve<Func<LoggerConfiguration, LoggerConfiguration>>());
             await Container.Resolve<IPortfolioRepository>().InitializeAsync();
@@ -74,7 +78,10 @@ namespace ValtaVik
             containerRegistry.RegisterSingleton<IDataPortabilityService, BackupSerializer>();
             containerRegistry.RegisterSingleton<IBackupService, BackupService>();
 
+            containerRegistry.RegisterSingleton<IPopupManager, PopupManager>();
+
             containerRegistry.RegisterForNavigation<FirstTimeLaunch, FirstTimeLaunchViewModel>();
+            containerRegistry.RegisterForNavigation<MainPage, MainPageViewModel>();
         }
 
         protected override void OnSleep()

@@ -32,7 +32,7 @@ namespace ValtaVik.Example
         /// </summary>
         public static string Describe(Page page)
         {
-            var texts = page.Descendants().Select(x => x switch
+            var texts = page.Descendants().Where(x => IsShown(x, page)).Select(x => x switch
             {
                 Label label => label.Text,
                 Button button => "[" + button.Text + "]",
@@ -40,6 +40,17 @@ namespace ValtaVik.Example
             }).Where(x => !string.IsNullOrEmpty(x));
 
             return $"Page: {page.GetType().Name} \"{page.Title}\"" + Environment.NewLine + string.Join(Environment.NewLine, texts);
+        }
+
+        static bool IsShown(Element element, Page page)
+        {
+            for (var current = element; current != null && current != page; current = current.Parent)
+            {
+                if (current is VisualElement visual && !visual.IsVisible)
+                    return false;
+            }
+
+            return true;
         }
     }
 }

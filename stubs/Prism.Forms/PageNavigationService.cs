@@ -35,8 +35,7 @@ namespace Prism.Navigation
                 navigationParameters.Add(NavigationParameters.NavigationModeKey, NavigationMode.New);
 
                 var page = (Page)_container.Resolve<Unity.IUnityContainer>().Resolve(typeof(object), parts[0]);
-                if (ViewModelLocator.GetAutowireViewModel(page) == null)
-                    ViewModelLocator.SetAutowireViewModel(page, true);
+                Autowire(page);
 
                 if (page is TabbedPage tabbedPage && navigationParameters.TryGetValue<string>("selectedTab", out var selectedTab))
                     tabbedPage.CurrentPage = tabbedPage.Children.FirstOrDefault(x => Root(x).GetType().Name == selectedTab) ?? tabbedPage.CurrentPage;
@@ -135,6 +134,20 @@ namespace Prism.Navigation
                     return Top(tabbedPage.CurrentPage);
                 default:
                     return page;
+            }
+        }
+
+        /// <summary>The page, its tabs and a navigation page's root get view models unless told not to.</summary>
+        static void Autowire(Page page)
+        {
+            if (ViewModelLocator.GetAutowireViewModel(page) == null)
+                ViewModelLocator.SetAutowireViewModel(page, true);
+            if (page is NavigationPage navigationPage && navigationPage.RootPage != null)
+                Autowire(navigationPage.RootPage);
+            if (page is TabbedPage tabbedPage)
+            {
+                foreach (var child in tabbedPage.Children)
+                    Autowire(child);
             }
         }
 

@@ -30,7 +30,6 @@ namespace ValtaVik.ViewModels
     using Utilities.StaticData;
     using Utilities.Extensions.ReactiveProperty;
     using ViewModels.Dashboard;
-    using ViewModels.PremiumAccount;
     using Views;
     using Xamarin.Essentials;
     using Xamarin.Forms;
@@ -148,7 +147,7 @@ namespace ValtaVik.ViewModels
             {
                 Log.Debug($"Got latest valuation tick {val?.Amount}", ".ctor");
                 if (val == null) return "";
-                return val.Amount.ToUserPresentationText(val.Currency) ?? "";
+                return Currencies.ToUserPresentationText(val.Amount, val.Currency) ?? "";
             }).ToReadOnlyReactiveProperty();
 
             AsOfString = _portfolioRepository.NetWorthHistoricalData.LatestValuation.Select(valuation =>
@@ -272,7 +271,7 @@ namespace ValtaVik.ViewModels
             IsRefreshing.Value = true;
             try
             {
-                await _marketDataService.RefreshAllPrices(backOff: true);
+                await _marketDataService.RefreshAllPrices(force: true);
                 // The short delay keeps the refresh indicator visible even after a quick refresh.
                 await Task.Delay(300);
             }
@@ -342,7 +341,7 @@ namespace ValtaVik.ViewModels
             _showingRatingPopup.Value = false;
             if (_settingsModel.Feedback.FeedbackGiven >= 4)
             {
-                _sessionService.TrackEvent("Rating", RatingValue.Value.ToString(), isCrucial: true);
+                _sessionService.TrackEvent("Rating", RatingValue.Value.ToString(), sendImmediately: true);
                 await _ratingService.RequestReview();
             }
             else
@@ -354,7 +353,7 @@ namespace ValtaVik.ViewModels
 
         private void OnSubmitFeedbackForm()
         {
-            _sessionService.TrackEvent("Feedback", Feedback.Value, isCrucial: true);
+            _sessionService.TrackEvent("Feedback", Feedback.Value, sendImmediately: true);
             // The comment is attached to the feedback that was already saved, and it is not saved
             // again here. If no rating was submitted before, Feedback may be null.
             _settingsModel.Feedback.FeedbackComment = Feedback.Value;
@@ -468,7 +467,7 @@ namespace ValtaVik.ViewModels
                     var preComparisonValue = sum.Value - pnl;
                     // A base of zero would divide by zero, so the percent text is left empty.
                     this.PnL1DisplayPercent = preComparisonValue != 0 ? plusMinus + ((pnl / preComparisonValue) * 100).ToString("F2") + "%" : "";
-                    this.PnL1Display = plusMinus + pnl.ToUserPresentationText(currency);
+                    this.PnL1Display = plusMinus + Currencies.ToUserPresentationText(pnl, currency);
                     this.PnL1Value = pnl;
                     this.PnL1Description = sinceText;
                 });

@@ -4,7 +4,6 @@ using ValtaVik.Models;
 using ValtaVik.Navigation;
 using ValtaVik.Utilities;
 using ValtaVik.Services.Logging;
-using ValtaVik.Services.Background;
 using ValtaVik.Managers.Abstract;
 
 namespace ValtaVik.ViewModels

@@ -65,7 +65,7 @@ namespace ValtaVik.ViewModels
 
             MenuItems.Add(new MenuItemViewModel("Settings", ImageSource.FromFile("Config.jpg"), _navigationHelper.GetSettingsUri()));
             MenuItems.Add(new MenuItemViewModel("Backup", ImageSource.FromFile("Save_white.jpg"), _navigationHelper.GetBackupsUri()));
-            MenuItems.Add(new MenuItemViewModel("Account", ImageSource.FromFile("Diamond.jpg"), _navigationHelper.GetAccountUri()));
+            MenuItems.Add(new MenuItemViewModel("Account", ImageSource.FromFile("Diamond.jpg"), _navigationHelper.GetAccountUri(false)));
             MenuItems.Add(new MenuItemViewModel("Help", ImageSource.FromFile("Help.jpg"), _navigationHelper.GetHelpUri()));
 
             if (_settings.EnableDebugMode.Value)

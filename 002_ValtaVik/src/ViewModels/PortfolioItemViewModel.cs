@@ -34,7 +34,7 @@ namespace ValtaVik.ViewModels
             
             // An empty valuation shows as an empty string rather than zero, so a portfolio still
             // loading reads blank.
-            ValuationDisplay = portfolioModel.ValuationSum.CombineLatest(portfolioModel.Currency, (val, currency) => val.HasValue ? StaticData.Currencies.ToUserPresentationText(val.Value, currency) : "").ToReadOnlyReactiveProperty();
+            ValuationDisplay = portfolioModel.ValuationSum.CombineLatest(portfolioModel.Currency, (val, currency) => val.HasValue ? Utilities.StaticData.Currencies.ToUserPresentationText(val.Value, currency) : "").ToReadOnlyReactiveProperty();
 
             Name = portfolioModel.Name.ToReadOnlyReactiveProperty();
 
@@ -56,7 +56,7 @@ namespace ValtaVik.ViewModels
         public async System.Threading.Tasks.Task SetIndex(int index)
         {
             PortfolioModel.Index.Value = index;
-            await PortfolioModel.Save();
+            await PortfolioModel.Save(false);
         }
         
         public ReadOnlyReactiveProperty<string> ValuationDisplay { get; }
@@ -118,7 +118,7 @@ namespace ValtaVik.ViewModels
                     // Only positive values get an explicit plus sign; negatives carry their own
                     // minus and zero shows with no sign.
                     var plusChar = pnl > 0.0 ? "+" : "";
-                    PnL1Display = plusChar + StaticData.Currencies.ToUserPresentationText(pnl, PortfolioModel.Currency.Value);
+                    PnL1Display = plusChar + Utilities.StaticData.Currencies.ToUserPresentationText(pnl, PortfolioModel.Currency.Value);
                     PnL1Value = pnl;
                     // Short date pattern of the current culture, the date the gain or loss is
                     // measured from.

@@ -15,7 +15,10 @@ public partial class Dashboard : CustomContentPage
 {
 	private static readonly ILog Log = new Log<Dashboard>();
 
-	public Dashboard()
+	/// <summary>
+	/// Builds the page's content in code; the constructor calls it once the page resources are loaded.
+	/// </summary>
+	private void BuildContent()
 	{
 #region Refresh
 
@@ -194,7 +197,7 @@ public partial class Dashboard : CustomContentPage
 		Content = refreshView;
     }
 
-	private sealed class ProfitLossColorConverter : IValueConverter
+	internal sealed class ProfitLossColorConverter : IValueConverter
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{

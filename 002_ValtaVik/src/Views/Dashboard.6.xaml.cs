@@ -9,7 +9,6 @@ using Syncfusion.SfPicker.XForms;
 using Syncfusion.XForms.Border;
 using ValtaVik.Controls;
 using ValtaVik.Events;
-using ValtaVik.Exceptions;
 using ValtaVik.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

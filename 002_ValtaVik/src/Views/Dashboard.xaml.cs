@@ -2,6 +2,7 @@ using System;
 using System.Reactive.Linq;
 using System.Threading;
 using Syncfusion.ListView.XForms;
+using Syncfusion.XForms.Border;
 using ValtaVik.Controls;
 using ValtaVik.ViewModels;
 using Xamarin.Forms;
@@ -21,15 +22,24 @@ namespace ValtaVik.Views
 
         DashboardViewModel ViewModel => (DashboardViewModel) BindingContext;
 
+        SfBorder premiumNag;
+        SfBorder RatingContainer;
+        SfBorder FeedbackContainer;
+        SfListView ListView;
+        Grid Grid;
+
         public Dashboard() : base(UpdateBottomNavBar.Show)
         {
             InitializeComponent();
+            Resources["PlainPortfolioItemTemplate"] = CreateValuationItemTemplate();
+            BuildContent();
 
             BindingContextChanged += OnBindingContextChanged;
 
             // Lets a drop reorder ViewModel.Portfolios itself, which the timer then reads to
             // assign indexes.
             ListView.DragDropController.UpdateSource = true;
+            ListView.ItemDragging += SfListView_OnItemDragging;
             _timer = new Timer(OnTimer, null, 2000, 2000);
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ValtaVik.Models.HistoricalData;
-using SolroTor.Shared.Models;
 using SolroTor.Shared.Extensions;
 
 namespace ValtaVik.ViewModels.Dashboard

@@ -7,7 +7,6 @@ using Rg.Plugins.Popup.Services;
 using ValtaVik.Enums;
 using ValtaVik.Models;
 using ValtaVik.Navigation;
-using ValtaVik.Services.Localisation;
 using ValtaVik.Services.Logging;
 using ValtaVik.ViewModels.Base;
 
