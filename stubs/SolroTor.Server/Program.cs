@@ -79,6 +79,8 @@ namespace SolroTor.Server
             app.MapPost("marketdata/query", async (HttpRequest http) =>
             {
                 var request = await ReadJson<MarketDataRequest>(http);
+                foreach (var assetRequest in request.AssetRequests ?? Array.Empty<AssetRequest>())
+                    received.AssetRequests.Enqueue(assetRequest);
                 var results = (request.AssetRequests ?? Array.Empty<AssetRequest>())
                     .Select(x => data.Answer(x))
                     .ToArray();
@@ -206,6 +208,7 @@ namespace SolroTor.Server
     {
         public ConcurrentDictionary<string, SessionDetails> Sessions { get; } = new ConcurrentDictionary<string, SessionDetails>();
         public ConcurrentQueue<UserAction> Actions { get; } = new ConcurrentQueue<UserAction>();
+        public ConcurrentQueue<AssetRequest> AssetRequests { get; } = new ConcurrentQueue<AssetRequest>();
         public ConcurrentQueue<SlackPost> SlackPosts { get; } = new ConcurrentQueue<SlackPost>();
         public ConcurrentQueue<SlackFile> SlackFiles { get; } = new ConcurrentQueue<SlackFile>();
     }

@@ -55,7 +55,12 @@ namespace ValtaVik.Tests
         }
 
         /// <summary>Starts the app again on the same data folder, as after the user closed it.</summary>
-        public Task<TestApp> RestartAsync() => StartAsync(DataFolder);
+        public Task<TestApp> RestartAsync()
+        {
+            // The process lives on, so the old app's log file is closed as the process end would.
+            Serilog.Log.CloseAndFlush();
+            return StartAsync(DataFolder);
+        }
 
         public async Task<T> WaitForPageAsync<T>() where T : Page
         {
@@ -68,6 +73,8 @@ namespace ValtaVik.Tests
         public static Task<T> OnMain<T>(Func<T> func) => HeadlessPlatform.InvokeAsync(func);
 
         public static Task OnMain(Func<Task> func) => HeadlessPlatform.InvokeAsync(func);
+
+        public static Task<T> OnMainAsync<T>(Func<Task<T>> func) => HeadlessPlatform.InvokeAsync(func);
 
         public static Task Until(Func<bool> condition) => HeadlessPlatform.WaitUntilAsync(condition);
     }

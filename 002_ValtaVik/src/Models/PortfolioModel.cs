@@ -69,9 +69,9 @@ namespace ValtaVik.Models
 
             Index = new ReactiveProperty<int>(index);
             ExcludeFromTotal = new ReactiveProperty<bool>(hideFromTotal);
-            ShowNameOrTickers = new ReactiveProperty<ShowNameOrTickers>(showNameOrTickers, ReactivePropertyMode.DistinctUntilChanged);
-            Currency = new ReactiveProperty<string>(default(string), ReactivePropertyMode.DistinctUntilChanged);
-            ValuationSum = new ReactiveProperty<double?>(default(double?), ReactivePropertyMode.DistinctUntilChanged);
+            ShowNameOrTickers = new ReactiveProperty<ShowNameOrTickers>(showNameOrTickers, ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
+            Currency = new ReactiveProperty<string>(default(string), ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
+            ValuationSum = new ReactiveProperty<double?>(default(double?), ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
 
             // Get all exchange rates
             var conversionRate = Observable.CombineLatest(

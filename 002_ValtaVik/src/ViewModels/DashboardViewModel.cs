@@ -379,15 +379,15 @@ namespace ValtaVik.ViewModels
             // third argument.
             AvailablePriceComparisons = new List<PricesComparisonTypeViewModel>
             {
-                new PricesComparisonTypeViewModel(PricesComparisonType.Today, "Today", true, _storeService),
-                new PricesComparisonTypeViewModel(PricesComparisonType.StartOfWeek, "Start of week", false, _storeService),
-                new PricesComparisonTypeViewModel(PricesComparisonType.StartOfMonth, "Start of month", false, _storeService),
-                new PricesComparisonTypeViewModel(PricesComparisonType.StartOfYear, "Start of year", false, _storeService),
-                new PricesComparisonTypeViewModel(PricesComparisonType.Last30Days, "Last 30 days", false, _storeService),
-                new PricesComparisonTypeViewModel(PricesComparisonType.Last90Days, "Last 90 days", false, _storeService),
-                new PricesComparisonTypeViewModel(PricesComparisonType.Last180Days, "Last 180 days", false, _storeService),
-                new PricesComparisonTypeViewModel(PricesComparisonType.Last365Days, "Last 365 days", false, _storeService),
-                new PricesComparisonTypeViewModel(PricesComparisonType.Lifetime, "Lifetime", false, _storeService),
+                new PricesComparisonTypeViewModel(PricesComparisonType.Today, "Today", false, _storeService),
+                new PricesComparisonTypeViewModel(PricesComparisonType.StartOfWeek, "Start of week", true, _storeService),
+                new PricesComparisonTypeViewModel(PricesComparisonType.StartOfMonth, "Start of month", true, _storeService),
+                new PricesComparisonTypeViewModel(PricesComparisonType.StartOfYear, "Start of year", true, _storeService),
+                new PricesComparisonTypeViewModel(PricesComparisonType.Last30Days, "Last 30 days", true, _storeService),
+                new PricesComparisonTypeViewModel(PricesComparisonType.Last90Days, "Last 90 days", true, _storeService),
+                new PricesComparisonTypeViewModel(PricesComparisonType.Last180Days, "Last 180 days", true, _storeService),
+                new PricesComparisonTypeViewModel(PricesComparisonType.Last365Days, "Last 365 days", true, _storeService),
+                new PricesComparisonTypeViewModel(PricesComparisonType.Lifetime, "Lifetime", true, _storeService),
             };
             try
             {
