@@ -20,7 +20,7 @@ namespace ValtaVik.ViewModels
 {
     public class BackupsViewModel : BindableBase, INavigationAware, INavigatedAware
     {
-        private static readonly ILog Log = new Log<AccountViewModel>();
+        private static readonly ILog Log = new Log<BackupsViewModel>();
         private readonly IBackupService _backupService;
         private readonly INavigationService _navigationService;
         private readonly NavigationHelper _navigationHelper;

@@ -8,8 +8,6 @@ using ValtaVik.Navigation;
 using Xamarin.Essentials;
 using ValtaVik.Services.Session;
 using System.IO;
-using ValtaVik.Views.Account;
-using ValtaVik.ViewModels.Support;
 using ValtaVik.Services.Logging;
 
 namespace ValtaVik.ViewModels.Account
