@@ -82,6 +82,7 @@ namespace ValtaVik
 
             containerRegistry.RegisterForNavigation<FirstTimeLaunch, FirstTimeLaunchViewModel>();
             containerRegistry.RegisterForNavigation<MainPage, MainPageViewModel>();
+            containerRegistry.RegisterForNavigation<Backups, BackupsViewModel>();
         }
 
         protected override void OnSleep()
