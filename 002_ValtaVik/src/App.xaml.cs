@@ -75,6 +75,7 @@ namespace ValtaVik
             containerRegistry.RegisterSingleton<IBackupService, BackupService>();
 
             containerRegistry.RegisterForNavigation<FirstTimeLaunch, FirstTimeLaunchViewModel>();
+            containerRegistry.RegisterForNavigation<Account, AccountViewModel>();
         }
 
         protected override void OnSleep()

@@ -17,7 +17,6 @@ using ValtaVik.Views;
 using SolroTor.Shared.Extensions;
 using Xamarin.Forms;
 using System.Reactive.Disposables;
-using ValtaVik.Services.Connectivity;
 using Accounts = SolroTor.Shared.DTO.Accounts;
 
 namespace ValtaVik.ViewModels
@@ -105,17 +104,17 @@ namespace ValtaVik.ViewModels
 
                     switch (x.SubscriptionState)
                     {
-                        case Accounts.SubscriptionState.Grace:
+                        case Accounts.SubscriptionState.Active:
                             return $"Your subscription renews on {x.ExpiryDate.Date.ToUserDate()}";
-                        case Accounts.SubscriptionState.MissingDetails:
+                        case Accounts.SubscriptionState.PendingAcknowledgment:
                             return $"There was a problem communicating with the store.";
-                        case Accounts.SubscriptionState.InvalidDetails:
+                        case Accounts.SubscriptionState.PendingServerVerification:
                             return $"There was a problem validating the subscription with the server.";
                         case Accounts.SubscriptionState.Cancelled:
                             return $"Your subscription has been cancelled.";
                         case Accounts.SubscriptionState.Expired:
                             return $"Your subscription expired on {x.ExpiryDate.Date.ToUserDate()}";
-                        case Accounts.SubscriptionState.GracePeriod:
+                        case Accounts.SubscriptionState.InGracePeriod:
                             return $"Your subscription is in grace period. Please check your methods of payment.";
                         case Accounts.SubscriptionState.Trial:
                             return $"Your trial is ending on {x.ExpiryDate.Date.ToUserDate()}";
@@ -135,28 +134,27 @@ namespace ValtaVik.ViewModels
             // GotSubscriptionData or the subscription details emit. Initialize stores both prices
             // before setting GotSubscriptionData, which makes the next emission show them.
             BuyMonthlyText = GotSubscriptionData.CombineLatest(_storeService.SubscriptionDetails, (gotSubscriptionData, subscriptionDetails)
-                => subscriptionDetails.SubcriptionType == SubscriptionType.PremiumMonthly && subscriptionDetails.SubscriptionState == Accounts.SubscriptionState.Grace ? "On monthly plan"
-                    : subscriptionDetails.SubcriptionType == SubscriptionType.PremiumYearly && subscriptionDetails.SubscriptionState == Accounts.SubscriptionState.Grace ? "Switch to monthly plan"
+                => subscriptionDetails.SubcriptionType == SubscriptionType.PremiumMonthly && subscriptionDetails.SubscriptionState == Accounts.SubscriptionState.Active ? "On monthly plan"
+                    : subscriptionDetails.SubcriptionType == SubscriptionType.PremiumYearly && subscriptionDetails.SubscriptionState == Accounts.SubscriptionState.Active ? "Switch to monthly plan"
                         : !gotSubscriptionData ? "Subscribe Monthly" :
                     $"Subscribe Monthly ({_monthlyPrice})")
                 .ToReadOnlyReactiveProperty();
-            // A plan can be bought unless it is the current plan in the Grace state, which is
-            // treated as an active subscription. For example, a yearly subscriber in Grace can
-            // still press monthly, which becomes a switch.
+            // A plan can be bought unless it is the current plan in the Active state. For example,
+            // an active yearly subscriber can still press monthly, which becomes a switch.
             BuyMonthlyEnabled = GotSubscriptionData.CombineLatest(_storeService.SubscriptionDetails, (gotSubscriptionData, details) => gotSubscriptionData &&
                                                                                                                  (details.SubcriptionType != SubscriptionType.PremiumMonthly ||
-                                                                                                                  details.SubscriptionState != Accounts.SubscriptionState.Grace))
+                                                                                                                  details.SubscriptionState != Accounts.SubscriptionState.Active))
                                               .ToReadOnlyReactiveProperty();
 
             // Mirrors BuyMonthlyText with the plans swapped, so exactly one button reads "On …
-            // plan" while in Grace.
+            // plan" while Active.
             BuyYearlyText = GotSubscriptionData.CombineLatest(_storeService.SubscriptionDetails, (gotSubscriptionData, subscriptionDetails)
-                => subscriptionDetails.SubcriptionType == SubscriptionType.PremiumYearly && subscriptionDetails.SubscriptionState == Accounts.SubscriptionState.Grace ? "On yearly plan" 
-                    : subscriptionDetails.SubcriptionType == SubscriptionType.PremiumMonthly && subscriptionDetails.SubscriptionState == Accounts.SubscriptionState.Grace ? "Switch to yearly plan"
+                => subscriptionDetails.SubcriptionType == SubscriptionType.PremiumYearly && subscriptionDetails.SubscriptionState == Accounts.SubscriptionState.Active ? "On yearly plan" 
+                    : subscriptionDetails.SubcriptionType == SubscriptionType.PremiumMonthly && subscriptionDetails.SubscriptionState == Accounts.SubscriptionState.Active ? "Switch to yearly plan"
                 : !gotSubscriptionData ? "Subscribe Yearly" :
                     $"Subscribe Yearly ({_yearlyPrice})")
                 .ToReadOnlyReactiveProperty();
-            BuyYearlyEnabled = GotSubscriptionData.CombineLatest(_storeService.SubscriptionDetails, (gotSubscriptionData, details) => gotSubscriptionData && (details.SubcriptionType != SubscriptionType.PremiumYearly || details.SubscriptionState != Accounts.SubscriptionState.Grace))
+            BuyYearlyEnabled = GotSubscriptionData.CombineLatest(_storeService.SubscriptionDetails, (gotSubscriptionData, details) => gotSubscriptionData && (details.SubcriptionType != SubscriptionType.PremiumYearly || details.SubscriptionState != Accounts.SubscriptionState.Active))
                 .ToReadOnlyReactiveProperty();
 
             // Buying or restoring needs loaded product data, no premium subscription and no store
