@@ -83,6 +83,7 @@ namespace ValtaVik
             containerRegistry.RegisterForNavigation<FirstTimeLaunch, FirstTimeLaunchViewModel>();
             containerRegistry.RegisterForNavigation<MainPage, MainPageViewModel>();
             containerRegistry.RegisterForNavigation<Backups, BackupsViewModel>();
+            containerRegistry.RegisterForNavigation<Account, AccountViewModel>();
         }
 
         protected override void OnSleep()
