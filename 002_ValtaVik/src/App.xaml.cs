@@ -75,6 +75,7 @@ namespace ValtaVik
             containerRegistry.RegisterSingleton<IBackupService, BackupService>();
 
             containerRegistry.RegisterForNavigation<FirstTimeLaunch, FirstTimeLaunchViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Pages.PinCodeLoginPage, PinCodeLoginPageViewModel>("PinCodeLoginPage");
         }
 
         protected override void OnSleep()
