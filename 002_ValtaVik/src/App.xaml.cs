@@ -84,6 +84,8 @@ namespace ValtaVik
             containerRegistry.RegisterForNavigation<MainPage, MainPageViewModel>();
             containerRegistry.RegisterForNavigation<Backups, BackupsViewModel>();
             containerRegistry.RegisterForNavigation<Account, AccountViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Pages.PinCodeLoginPage, PinCodeLoginPageViewModel>("PinCodeLoginPage");
+            containerRegistry.RegisterForNavigation<SettingsPage, SettingsPageViewModel>();
         }
 
         protected override void OnSleep()
