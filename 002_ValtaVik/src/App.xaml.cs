@@ -75,6 +75,11 @@ namespace ValtaVik
             containerRegistry.RegisterSingleton<IBackupService, BackupService>();
 
             containerRegistry.RegisterForNavigation<FirstTimeLaunch, FirstTimeLaunchViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Pages.AnnouncementsAndSupport, ViewModels.Support.AnnouncementsAndSupportViewModel>("AnnouncementsAndSupport");
+            containerRegistry.RegisterForNavigation<Views.Announcement, ViewModels.Support.AnnouncementViewModel>("Announcement");
+            containerRegistry.RegisterForNavigation<Help, HelpViewModel>("Help");
+            containerRegistry.RegisterForNavigation<Debug, DebugViewModel>("Debug");
+            containerRegistry.RegisterForNavigation<About, AboutViewModel>("About");
         }
 
         protected override void OnSleep()

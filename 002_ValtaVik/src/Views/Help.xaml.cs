@@ -30,7 +30,7 @@ namespace ValtaVik.Views {
 		/// Index 1 is the messages tab (second SfTabItem); reordering tabs in the XAML shifts this.
 		/// Assumes ViewModel is set by then.
 		/// </summary>
-		void TabView_OnSelectionChanged (object sender, SelectionChangedEventArgs e) {
+		void TabView_OnSelectionChanged (object sender, Syncfusion.XForms.TabView.SelectionChangedEventArgs e) {
 			if (e.Index == 1)
 				ViewModel.SupportViewModel.OnBeingShown ();
 		}

@@ -3,10 +3,8 @@ using Prism.Commands;
 using Prism.Navigation;
 using ValtaVik.ViewModels.Base;
 using ValtaVik.Models;
-using SolroTor.Shared.Models;
 using Reactive.Bindings;
 using ValtaVik.Services.Session;
-using ValtaVik.Extensions;
 using ValtaVik.Navigation;
 using ValtaVik.Services.Logging;
 

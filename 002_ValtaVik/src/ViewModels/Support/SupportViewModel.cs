@@ -3,16 +3,13 @@ using System.Linq;
 using Prism.Commands;
 using ValtaVik.ViewModels.Base;
 using ValtaVik.Models;
-using SolroTor.Shared.Models;
 using System.Collections.ObjectModel;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using ValtaVik.Services.Session;
-using ValtaVik.Extensions;
 using Syncfusion.XForms.Chat;
 using System.Reactive.Linq;
 using ValtaVik.Utilities;
-using ValtaVik.Services.Auth;
 using Xamarin.Forms;
 
 namespace ValtaVik.ViewModels.Support
@@ -110,7 +107,7 @@ namespace ValtaVik.ViewModels.Support
         {
             // Sending only records a session event with the message text; nothing is added to
             // Messages here.
-            _sessionService.TrackEvent("CreateMessage", args.Message.Text, shareSession: true);
+            _sessionService.TrackEvent("CreateMessage", args.Message.Text, sendImmediately: true);
         }
 
         private MessageBase ToModel(MessageModel message)
