@@ -61,6 +61,7 @@ namespace Headless
         public static void LoadApplication(Application application)
         {
             application.DescendantAdded += (sender, e) => Enable(e.Element);
+            application.ModalPushed += (sender, e) => Enable(e.Modal);
             application.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage))
