@@ -1,0 +1,183 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Headless;
+using Prism.Ioc;
+using Prism.Navigation;
+using Syncfusion.ListView.XForms;
+using Syncfusion.XForms.Chat;
+using Syncfusion.XForms.TabView;
+using ValtaVik.Database.Prices;
+using ValtaVik.Models;
+using ValtaVik.Navigation;
+using ValtaVik.Services.Logging;
+using ValtaVik.Services.MarketDataService;
+using ValtaVik.Services.Session;
+using ValtaVik.Services.Store;
+using ValtaVik.Tests.Server;
+using ValtaVik.Views;
+using ValtaVik.Views.Pages;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ValtaVik.Tests
+{
+    /// <summary>
+    /// Announcements and the support chat, help, debug and about, opened by their routes.
+    /// </summary>
+    public class SupportPagesTests : IDisposable
+    {
+        const string Welcome = "This is the support page. If you have questions, ideas or want to report some bug please let us know.";
+
+        public void Dispose() => HeadlessPlatform.AlertAnswer = false;
+
+        static async Task<T> OpenAsync<T>(TestApp app, Func<NavigationHelper, string> uri) where T : Page
+        {
+            var navigationHelper = app.App.Container.Resolve<NavigationHelper>();
+            await TestApp.OnMain(() => app.App.Container.Resolve<INavigationService>().NavigateAsync(uri(navigationHelper)));
+            return await app.WaitForPageAsync<T>();
+        }
+
+        /// <summary>Waits for an asynchronous condition, checked off the main thread.</summary>
+        static async Task Eventually(Func<Task<bool>> condition)
+        {
+            for (var i = 0; !await condition(); i++)
+            {
+                Assert.True(i < 1000, "The condition did not hold in time.");
+                await Task.Delay(20);
+            }
+        }
+
+        static Task<string[]> Texts(Element view) =>
+            TestApp.OnMain(() => view.Descendants().OfType<Label>().Where(x => x.IsVisible).Select(x => x.Text).ToArray());
+
+        [Fact]
+        public async Task AnnouncementsArriveAreReadAndDeletedAndTheChatSendsOnce()
+        {
+            // The start's session upload asks for every announcement of the server.
+            var folder = Directory.CreateTempSubdirectory("valtavik-").FullName;
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+            new SettingsModel { LastAnnouncementFetchTime = 1 }.Save();
+            var app = await TestApp.StartAsync(folder);
+            var announcements = app.App.Container.Resolve<IAnnouncementService>();
+            await TestApp.Until(() => announcements.UnreadAnnouncements.Value == 2);
+
+            var page = await OpenAsync<AnnouncementsAndSupport>(app, x => x.GetAnnouncementsAndSupportUrl());
+            var tabView = await TestApp.OnMain(() => page.Descendants().OfType<SfTabView>().Single());
+            Assert.Equal("ANNOUNCEMENTS (2)", await TestApp.OnMain(() => tabView.Items[0].Title));
+
+            // Support tab: the welcome message, then one sent message, shown once after the echo.
+            await TestApp.OnMain(() => tabView.SendTabTapped(1));
+            var chat = await TestApp.OnMain(() => page.Descendants().OfType<SfChat>().Single());
+            await TestApp.Until(() => chat.MessageList.Descendants().OfType<Label>().Any(x => x.Text == Welcome));
+            await TestApp.OnMain(() => chat.SendMessage("Hello from the test"));
+            await TestApp.Until(() => StandInServer.Received.Actions.Any(x => x.ActionName == "CreateMessage" && x.Data1 == "Hello from the test"));
+            var messages = app.App.Container.Resolve<IMessageService>();
+            await Eventually(async () => (await messages.GetMessages()).Count == 2);
+            await Task.Delay(300);
+            Assert.Single(await Texts(chat.MessageList), "Hello from the test");
+
+            // Announcements tab: newest first; opening one marks it read, deleting it removes it.
+            var list = await TestApp.OnMain(() => page.Descendants().OfType<SfListView>().Single());
+            var newest = await TestApp.OnMain(() => list.ItemsSource.Cast<AnnouncementModel>().First());
+            Assert.Equal("Talk to us", newest.Title);
+            await TestApp.OnMain(() => list.SendItemTapped(newest));
+            var announcement = await app.WaitForPageAsync<Announcement>();
+            await TestApp.Until(() => announcement.Title == "Talk to us");
+            Assert.Contains(newest.Content, await Texts(announcement));
+            Assert.True(newest.IsRead);
+            Assert.Equal(1, announcements.UnreadAnnouncements.Value);
+
+            await TestApp.OnMain(() => ((IMenuItemController)announcement.ToolbarItems.Single(x => x.Text == "Delete")).Activate());
+            await app.WaitForPageAsync<AnnouncementsAndSupport>();
+            await TestApp.Until(() => list.ItemsSource.Cast<AnnouncementModel>().Single().Title == "Welcome to ValtaVik");
+            Assert.Equal("ANNOUNCEMENTS (1)", await TestApp.OnMain(() => tabView.Items[0].Title));
+        }
+
+        [Fact]
+        public async Task HelpOpensItsLinksShowsTheChatAndRunsDiagnostics()
+        {
+            var app = await TestApp.StartAsync();
+            var page = await OpenAsync<Help>(app, x => x.GetHelpUri());
+
+            await TestApp.OnMain(() =>
+            {
+                foreach (var label in page.Descendants().OfType<Label>().Where(x => x.FormattedText != null))
+                    foreach (var recognizer in label.FormattedText.Spans.SelectMany(x => x.GestureRecognizers).OfType<TapGestureRecognizer>())
+                        recognizer.SendTapped(label);
+            });
+            Assert.Contains("https://support.example/contact", Xamarin.Essentials.Launcher.OpenedUris);
+            Assert.Contains("https://social.example/portfolio-tracker", Xamarin.Essentials.Launcher.OpenedUris);
+
+            var tabView = await TestApp.OnMain(() => page.Descendants().OfType<SfTabView>().Single());
+            await TestApp.OnMain(() => tabView.SendTabTapped(1));
+            var chat = await TestApp.OnMain(() => page.Descendants().OfType<SfChat>().Single());
+            await TestApp.Until(() => chat.MessageList.Descendants().OfType<Label>().Any(x => x.Text == Welcome));
+
+            // Diagnostics: the log file goes to Slack, and the last 15 days' market prices are cleared.
+            HeadlessPlatform.AlertAnswer = true;
+            await TestApp.OnMain(() => tabView.SendTabTapped(2));
+            var buttons = await TestApp.OnMain(() => page.Descendants().OfType<Button>().Where(x => x.IsVisible).ToList());
+            await TestApp.OnMain(() => buttons.Single(x => x.Text == "Send logs to developers").SendClicked());
+            var logFile = Path.GetFileName(app.App.Container.Resolve<ILogService>().LogFileName);
+            await TestApp.Until(() => StandInServer.Received.SlackFiles.Any(x => x.FileName == logFile && x.Channels == "logs"));
+
+            var prices = app.App.Container.Resolve<IPriceDatabase>();
+            var (from, to) = (DateTime.Today.AddDays(-5), DateTime.Today.AddDays(-1));
+            await app.App.Container.Resolve<IMarketDataService>().GetPrices("NASDAQ:AAPL", from, to);
+            await Eventually(async () => (await prices.GetPrices("NASDAQ:AAPL", from, to)).Count > 0);
+            await TestApp.OnMain(() => buttons.Single(x => x.Text == "Clear market price cache").SendClicked());
+            await Eventually(async () => (await prices.GetPrices("NASDAQ:AAPL", from, to)).Count == 0);
+        }
+
+        [Fact]
+        public async Task DebugShowsStatsClearsPortfoliosLogsAnErrorAndLogsOut()
+        {
+            var app = await TestApp.StartAsync();
+            app.App.Container.Resolve<ISettings>().Currency.Value = "EUR";
+            var repository = app.App.Container.Resolve<IPortfolioRepository>();
+            await TestApp.OnMain(async () =>
+            {
+                var portfolio = repository.CreateEmptyPortfolio();
+                portfolio.Name.Value = "Savings";
+                portfolio.Currency.Value = "EUR";
+                await portfolio.Save(true);
+            });
+            await app.App.Container.Resolve<IMarketDataService>().GetPrices("NASDAQ:AAPL", new DateTime(2025, 1, 8), new DateTime(2025, 1, 10));
+            await Eventually(async () => await app.App.Container.Resolve<IPriceDatabase>().GetStats() != "");
+
+            HeadlessPlatform.AlertAnswer = true;
+            var page = await OpenAsync<Debug>(app, x => x.GetDebugUri());
+            var buttons = await TestApp.OnMain(() => page.Descendants().OfType<Button>().ToList());
+            Task Tap(string text) => TestApp.OnMain(() => buttons.Single(x => x.Text == text).SendClicked());
+
+            await Tap("Show historical db stats");
+            await TestApp.Until(() => HeadlessPlatform.Alerts.LastOrDefault()?.Message.Contains("NASDAQ:AAPL: ") == true);
+            await Tap("Show market data service stats");
+            await TestApp.Until(() => HeadlessPlatform.Alerts.Last().Message.StartsWith("Total requests "));
+            Assert.DoesNotContain("Total requests 0\n", HeadlessPlatform.Alerts.Last().Message);
+
+            await Tap("Clear all portfolios");
+            await TestApp.Until(() => !repository.GetPortfolios().Any());
+
+            var logFile = app.App.Container.Resolve<ILogService>().LogFileName;
+            await Tap("App center exception");
+            await TestApp.Until(() => File.ReadAllText(logFile).Contains("[Crashes.TrackError] Tracked error Exception:test"));
+
+            var settings = app.App.Container.Resolve<SettingsModel>();
+            await Tap("Logout");
+            await TestApp.Until(() => settings.SubscriptionInfo == null);
+            Assert.False(app.App.Container.Resolve<IStoreService>().IsPremiumSubscription.Value);
+        }
+
+        [Fact]
+        public async Task AboutOpensByItsRoute()
+        {
+            var app = await TestApp.StartAsync();
+            var page = await OpenAsync<About>(app, x => x.GetAboutUri());
+
+            Assert.Contains("About", await Texts(page));
+        }
+    }
+}
