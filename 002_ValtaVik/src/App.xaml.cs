@@ -86,6 +86,11 @@ namespace ValtaVik
             containerRegistry.RegisterForNavigation<Account, AccountViewModel>();
             containerRegistry.RegisterForNavigation<Views.Pages.PinCodeLoginPage, PinCodeLoginPageViewModel>("PinCodeLoginPage");
             containerRegistry.RegisterForNavigation<SettingsPage, SettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Pages.AnnouncementsAndSupport, ViewModels.Support.AnnouncementsAndSupportViewModel>("AnnouncementsAndSupport");
+            containerRegistry.RegisterForNavigation<Views.Announcement, ViewModels.Support.AnnouncementViewModel>("Announcement");
+            containerRegistry.RegisterForNavigation<Help, HelpViewModel>("Help");
+            containerRegistry.RegisterForNavigation<Debug, DebugViewModel>("Debug");
+            containerRegistry.RegisterForNavigation<About, AboutViewModel>("About");
         }
 
         protected override void OnSleep()
