@@ -25,6 +25,9 @@ namespace ValtaVik.Example
             await HeadlessPlatform.WaitUntilAsync(() => app.MainPage != null, TimeSpan.FromSeconds(60));
             await Task.Delay(500);
             Console.WriteLine(await HeadlessPlatform.InvokeAsync(() => Describe(PageNavigationService.Top(app.MainPage))));
+
+            // The app's workers live as long as its process, as on a phone: closing the app ends it.
+            Environment.Exit(0);
         }
 
         /// <summary>
