@@ -82,6 +82,8 @@ namespace ValtaVik
 
             containerRegistry.RegisterForNavigation<FirstTimeLaunch, FirstTimeLaunchViewModel>();
             containerRegistry.RegisterForNavigation<MainPage, MainPageViewModel>();
+            containerRegistry.RegisterForNavigation<NewPortfolio, NewPortfolioViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Portfolio, PortfolioViewModel>();
         }
 
         protected override void OnSleep()

@@ -1,5 +1,6 @@
 // Stand-in for Prism's page navigation service: one per page, so relative navigation pushes on that
-// page's NavigationPage; the service of no page works from the page on top.
+// page's NavigationPage; the service of no page works from the page on top. Each leading "../" of a
+// relative URI removes one page below the new one, so the new page takes their place.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +29,9 @@ namespace Prism.Navigation
             try
             {
                 var absolute = name.StartsWith("/");
+                var pops = 0;
+                for (; name.StartsWith("../"); pops++)
+                    name = name.Substring(3);
                 var parts = name.TrimStart('/').Split(new[] { '?' }, 2);
                 var navigationParameters = new NavigationParameters(parts.Length > 1 ? parts[1] : null);
                 foreach (var parameter in parameters ?? new NavigationParameters())
@@ -59,7 +63,16 @@ namespace Prism.Navigation
                     NavigatedFrom(from, navigationParameters);
                     var navigationPage = FindNavigationPage(from);
                     if (navigationPage != null)
+                    {
                         await navigationPage.PushAsync(page);
+                        for (; pops > 0 && navigationPage.Navigation.NavigationStack.Count > 2; pops--)
+                        {
+                            var stack = navigationPage.Navigation.NavigationStack;
+                            var removed = stack[stack.Count - 2];
+                            navigationPage.Navigation.RemovePage(removed);
+                            Destroy(removed);
+                        }
+                    }
                     else
                         await application.MainPage.Navigation.PushModalAsync(page);
                 }

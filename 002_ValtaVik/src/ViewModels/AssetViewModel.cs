@@ -99,7 +99,7 @@ namespace ValtaVik.ViewModels
                 _sessionService.TrackEvent("Updating asset name");
                 // The save is not awaited; the notification is raised on the UI thread once the
                 // save completes.
-                _ = Asset.Save().ThenOnUiThread(() => RaisePropertyChanged());
+                _ = Asset.Save(false).ThenOnUiThread(() => RaisePropertyChanged());
             }
         }
 
@@ -126,7 +126,7 @@ namespace ValtaVik.ViewModels
             {
                 if (Asset.IsManual.Value)
                 {
-                    return StaticData.Currencies.ToUserPresentationText(Quantity, Asset.Currency.Value);
+                    return Utilities.StaticData.Currencies.ToUserPresentationText(Quantity, Asset.Currency.Value);
                 }
 
                 if (Asset.IsCrypto)
@@ -147,7 +147,7 @@ namespace ValtaVik.ViewModels
             {
                 Log.Info($"Setting index of {Name} to {value}");
                 Asset.Index.Value = value;
-                Asset.Save();
+                Asset.Save(false);
             }
         }
 

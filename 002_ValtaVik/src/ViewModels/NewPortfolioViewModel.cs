@@ -151,7 +151,7 @@ namespace ValtaVik.ViewModels
         {
             get
             {
-                if (Currency.Value == null || !StaticData.Currencies.AvailableCurrenciesDict.TryGetValue(Currency.Value, out var currency))
+                if (Currency.Value == null || !Utilities.StaticData.Currencies.AvailableCurrenciesDict.TryGetValue(Currency.Value, out var currency))
                 {
                     return null;
                 }

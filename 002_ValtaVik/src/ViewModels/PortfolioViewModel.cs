@@ -109,7 +109,7 @@ namespace ValtaVik.ViewModels
 
         public ReadOnlyReactiveProperty<string> Title { get; private set; }
 
-        public Portfolio View { get; set; }
+        public Views.Portfolio View { get; set; }
 
         private NewPortfolioViewModel _editPortfolioViewModel;
 

@@ -3,8 +3,6 @@ using Syncfusion.SfChart.XForms;
 using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.XForms.TabView;
 using ValtaVik.Controls;
-using ValtaVik.Extensions;
-using ValtaVik.Models.Assets;
 using ValtaVik.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -12,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ValtaVik.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Portfolio : CustomContentPage
     {
         #region Private methods
@@ -95,7 +92,7 @@ namespace ValtaVik.Views
                 AllowDeleting = true,
                 AllowPullToRefresh = true,
                 NavigationMode = NavigationMode.Row,
-                SelectionMode = Syncfusion.SfDataGrid.XForms.SelectionMode.None,
+                SelectionMode = Syncfusion.SfDataGrid.XForms.SelectionMode.Single,
                 SelectionUnit = SelectionUnit.Row,
                 HeaderRowHeight = 30,
                 AllowDraggingRow = true,

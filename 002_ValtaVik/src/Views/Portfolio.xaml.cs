@@ -14,6 +14,10 @@ namespace ValtaVik.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Portfolio : CustomContentPage
     {
+        SfTabView TabView;
+        SfDataGrid dataGrid;
+        EditPortfolioView EditPortfolioView;
+
         public Portfolio() : base(UpdateBottomNavBar.Hide)
         {
             InitializeComponent();
@@ -110,7 +114,7 @@ namespace ValtaVik.Views
             }
         }
 
-        void TabView_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        void TabView_OnSelectionChanged(object sender, Syncfusion.XForms.TabView.SelectionChangedEventArgs e)
         {
 
         }
