@@ -65,13 +65,13 @@ namespace ValtaVik.Models
             // Assets is the thread-safe read-only view of _assets. DistinctUntilChanged means a
             // change is published only when a different list instance is assigned, so callers
             // always replace the list rather than mutate it.
-            Assets = _assets.ToThreadSafeReadOnlyReactiveProperty(_assets.Value.OrderBy(x => x.Index).ToList(), ReactivePropertyMode.DistinctUntilChanged);
+            Assets = _assets.ToThreadSafeReadOnlyReactiveProperty(_assets.Value.OrderBy(x => x.Index).ToList(), ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
 
             Index = new ReactiveProperty<int>(index);
             ExcludeFromTotal = new ReactiveProperty<bool>(hideFromTotal);
-            ShowNameOrTickers = new ReactiveProperty<ShowNameOrTickers>(showNameOrTickers, ReactivePropertyMode.DistinctUntilChanged);
-            Currency = new ReactiveProperty<string>(default(string), ReactivePropertyMode.DistinctUntilChanged);
-            ValuationSum = new ReactiveProperty<double?>(default(double?), ReactivePropertyMode.DistinctUntilChanged);
+            ShowNameOrTickers = new ReactiveProperty<ShowNameOrTickers>(showNameOrTickers, ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
+            Currency = new ReactiveProperty<string>(default(string), ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
+            ValuationSum = new ReactiveProperty<double?>(default(double?), ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
 
             // Get all exchange rates
             var conversionRate = Observable.CombineLatest(
