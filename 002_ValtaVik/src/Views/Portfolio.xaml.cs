@@ -88,7 +88,8 @@ namespace ValtaVik.Views
                 return;
             }
 
-            var assetList = ((IList)dataGrid.ItemsSource).OfType<AssetViewModel>().ToList();
+            // From and To count the shown rows, so only the assets the filter shows are listed.
+            var assetList = ((IList)dataGrid.ItemsSource).OfType<AssetViewModel>().Where(Filter).ToList();
 
             // Row positions are treated as 1-based, so 0 and anything past the list count are
             // rejected before indexing.
@@ -106,8 +107,8 @@ namespace ValtaVik.Views
 
             Serilog.Log.Information($"drag ended from {e.From} to {e.To} for item {draggedItem.Name}");
 
-            // Every asset is renumbered so Index runs contiguously from 0 to Count - 1 in the new
-            // order.
+            // Every shown asset is renumbered so Index runs contiguously from 0 to Count - 1 in the
+            // new order.
             for (var i = 0; i < assetList.Count; i++)
             {
                 assetList[i].Index = i;
