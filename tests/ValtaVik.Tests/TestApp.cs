@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Headless;
 using Prism.Navigation;
+using Reactive.Bindings;
 using ValtaVik.Example;
 using ValtaVik.Models;
 using ValtaVik.Tests.Server;
@@ -38,6 +39,8 @@ namespace ValtaVik.Tests
         {
             StandInServer.EnsureStarted();
             HeadlessPlatform.Start();
+            // As on a phone, ReactiveProperty's UI scheduler is the main thread's, not the test thread's.
+            await HeadlessPlatform.InvokeAsync(UIDispatcherScheduler.Initialize);
             dataFolder ??= Directory.CreateTempSubdirectory("valtavik-").FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
             if (homeCurrency != null)
