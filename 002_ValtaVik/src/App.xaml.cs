@@ -91,6 +91,8 @@ namespace ValtaVik
             containerRegistry.RegisterForNavigation<Help, HelpViewModel>("Help");
             containerRegistry.RegisterForNavigation<Debug, DebugViewModel>("Debug");
             containerRegistry.RegisterForNavigation<About, AboutViewModel>("About");
+            containerRegistry.RegisterForNavigation<NewPortfolio, NewPortfolioViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Portfolio, PortfolioViewModel>();
         }
 
         protected override void OnSleep()

@@ -65,7 +65,7 @@ namespace ValtaVik.Models
             // Assets is the thread-safe read-only view of _assets. DistinctUntilChanged means a
             // change is published only when a different list instance is assigned, so callers
             // always replace the list rather than mutate it.
-            Assets = _assets.ToThreadSafeReadOnlyReactiveProperty(_assets.Value.OrderBy(x => x.Index).ToList(), ReactivePropertyMode.DistinctUntilChanged);
+            Assets = _assets.ToThreadSafeReadOnlyReactiveProperty(_assets.Value.OrderBy(x => x.Index).ToList(), ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
 
             Index = new ReactiveProperty<int>(index);
             ExcludeFromTotal = new ReactiveProperty<bool>(hideFromTotal);
