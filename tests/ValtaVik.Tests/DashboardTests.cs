@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Headless;
@@ -26,8 +27,23 @@ namespace ValtaVik.Tests
             var savings = await TestData.PortfolioAsync(first, "Savings", "EUR");
             await TestData.ManualAssetAsync(savings, "House", 250000, earlierValue: 240000);
             var shares = await TestData.PortfolioAsync(first, "Shares", "USD");
-            await TestData.TradedAssetAsync(shares, "Apple", "NASDAQ:AAPL", "USD", 10);
+            var apple = await TestData.TradedAssetAsync(shares, "Apple", "NASDAQ:AAPL", "USD", 10);
+            await TestApp.OnMain(async () =>
+            {
+                var bought = apple.CreateEmptyValuation();
+                bought.Date = DateTime.Today.AddDays(-3);
+                bought.Quantity = 10;
+                await bought.Save();
+            });
+            // Once the history is charted, the closed days' prices are stored for the next start.
+            var history = first.App.Container.Resolve<IPortfolioRepository>().NetWorthHistoricalData.HistoricalData;
+            await TestApp.Until(() => history.Value?.Count > 1);
 
+            return await RestartAsync(first);
+        }
+
+        static async Task<(TestApp App, Dashboard Page, DashboardViewModel ViewModel)> RestartAsync(TestApp first)
+        {
             var app = await first.RestartAsync();
             var page = await app.WaitForPageAsync<Dashboard>();
             var viewModel = await TestApp.OnMain(() => (DashboardViewModel)page.BindingContext);
@@ -79,17 +95,29 @@ namespace ValtaVik.Tests
         }
 
         [Fact]
-        public async Task PullingRefreshesThePricesFromTheServer()
+        public async Task PullingFetchesThePricesThatCouldNotBeHadAtTheStart()
         {
-            var (_, page, viewModel) = await StartWithPortfoliosAsync();
-            await TestApp.Until(() => viewModel.TotalValuationText.Value != "");
-            var asked = StandInServer.Received.AssetRequests.Count;
+            var first = await TestApp.StartAsync(homeCurrency: "EUR");
+            var shares = await TestData.PortfolioAsync(first, "Shares", "USD");
+            await TestData.TradedAssetAsync(shares, "Apple", "NASDAQ:AAPL", "USD", 10);
 
-            await TestApp.OnMain(() => Find<SfPullToRefresh>(page).SendPull());
-            Assert.True(viewModel.IsRefreshing.Value);
+            // The app starts while the server cannot be reached, so it has no prices.
+            Dashboard page = null;
+            DashboardViewModel viewModel = null;
+            await StandInServer.OutageAsync(async () =>
+            {
+                (_, page, viewModel) = await RestartAsync(first);
+                await Task.Delay(1000);
+                Assert.Equal("", viewModel.TotalValuationText.Value ?? "");
+            });
 
+            Assert.True(await TestApp.OnMain(() =>
+            {
+                Find<SfPullToRefresh>(page).SendPull();
+                return viewModel.IsRefreshing.Value;
+            }));
             await TestApp.Until(() => !viewModel.IsRefreshing.Value);
-            Assert.Contains(StandInServer.Received.AssetRequests.Skip(asked), x => x.Code == "NASDAQ:AAPL");
+            await TestApp.Until(() => viewModel.TotalValuationText.Value?.StartsWith("€") == true);
         }
     }
 }

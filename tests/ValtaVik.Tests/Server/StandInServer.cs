@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using SolroTor.Server;
@@ -14,20 +15,40 @@ namespace ValtaVik.Tests.Server
     /// </summary>
     public static class StandInServer
     {
-        private static readonly Lazy<WebApplication> App = new Lazy<WebApplication>(Start);
+        private static readonly Lazy<WebApplication> FirstApp = new Lazy<WebApplication>(Start);
+        private static WebApplication _app;
+
+        private static WebApplication App => _app ?? FirstApp.Value;
 
         /// <summary>
         /// Starts the server if needed and returns its base address, ending with '/'.
         /// </summary>
         public static string EnsureStarted()
         {
-            return BaseUrl(App.Value);
+            return BaseUrl(App);
         }
 
         /// <summary>
         /// What the server has received so far (sessions, actions, Slack posts and uploads).
         /// </summary>
-        public static Received Received => App.Value.Services.GetRequiredService<Received>();
+        public static Received Received => App.Services.GetRequiredService<Received>();
+
+        /// <summary>
+        /// Stops the server while the work runs, then starts it again at the same address.
+        /// </summary>
+        public static async Task OutageAsync(Func<Task> work)
+        {
+            var baseUrl = EnsureStarted();
+            await App.StopAsync();
+            try
+            {
+                await work();
+            }
+            finally
+            {
+                _app = StandInProgram.Start(baseUrl.TrimEnd('/'));
+            }
+        }
 
         private static WebApplication Start()
         {
