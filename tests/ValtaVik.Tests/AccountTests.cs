@@ -22,13 +22,10 @@ namespace ValtaVik.Tests
         [Fact]
         public async Task TheSubscriptionPageSellsBothPlansButTheUnpaidStoreLeavesTheUserFree()
         {
-            var app = await TestApp.StartAsync();
-            await app.WaitForPageAsync<FirstTimeLaunch>();
+            var app = await TestApp.StartAsync(homeCurrency: "EUR");
             var store = app.App.Container.Resolve<IStoreService>();
             var settings = app.App.Container.Resolve<ISettings>();
-            var uri = app.App.Container.Resolve<NavigationHelper>().GetAccountUri(true);
-            await TestApp.OnMain(() => app.App.Container.Resolve<INavigationService>().NavigateAsync(uri));
-            var page = await app.WaitForPageAsync<Account>();
+            var page = await app.OpenFromMenuAsync<Account>("Account");
             var viewModel = (AccountViewModel)page.BindingContext;
             var (monthly, yearly) = await TestApp.OnMain(() =>
             {
@@ -38,15 +35,15 @@ namespace ValtaVik.Tests
             Label Link(string text) => page.Descendants().OfType<Label>().Single(x => x.Text == text);
             void Tap(string text) => ((TapGestureRecognizer)Link(text).GestureRecognizers.Single()).SendTapped(Link(text));
 
-            // The store stand-in's prices, the free state and the locked-feature hint.
+            // The store stand-in's prices and the free state; from the menu, no locked-feature hint.
             await TestApp.Until(() => monthly.IsEnabled && monthly.Text == "Subscribe Monthly ($2.99)");
             await TestApp.OnMain(() =>
             {
                 Assert.Equal("Subscribe Yearly ($24.99)", yearly.Text);
                 var texts = page.Descendants().OfType<Label>().Select(x => x.Text).ToList();
                 Assert.Contains("Join SolroTor Premium today to support further development and unlock all functionality.", texts);
-                Assert.Contains("This is a premium feature", texts);
-                Assert.True(viewModel.NavigatedFromLockedFeature.Value);
+                Assert.DoesNotContain("This is a premium feature", texts);
+                Assert.False(viewModel.NavigatedFromLockedFeature.Value);
             });
 
             // Buy monthly: the store refuses, and the page shows no message for it.
@@ -70,6 +67,17 @@ namespace ValtaVik.Tests
             await TestApp.OnMain(() => Tap("Privacy Policy"));
             await TestApp.Until(() => Browser.OpenedUris.Count == 2);
             Assert.Equal(new[] { Config.TermsOfServiceUrl, Config.PrivacyPolicyUrl }, Browser.OpenedUris);
+
+            // Opened from a locked feature (nothing in the app asks for that yet, so by its route), the page says so.
+            var uri = app.App.Container.Resolve<NavigationHelper>().GetAccountUri(true);
+            await TestApp.OnMain(() => app.App.Container.Resolve<INavigationService>().NavigateAsync(uri));
+            await TestApp.Until(() => app.CurrentPage is Account other && other != page);
+            var fromFeature = await TestApp.OnMain(() => (Account)app.CurrentPage);
+            await TestApp.OnMain(() =>
+            {
+                Assert.True(((AccountViewModel)fromFeature.BindingContext).NavigatedFromLockedFeature.Value);
+                Assert.Contains("This is a premium feature", fromFeature.Descendants().OfType<Label>().Select(x => x.Text));
+            });
         }
     }
 }

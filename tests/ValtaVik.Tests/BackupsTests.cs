@@ -6,11 +6,9 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Headless;
 using Prism.Ioc;
-using Prism.Navigation;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.PopupLayout;
 using ValtaVik.Models;
-using ValtaVik.Navigation;
 using ValtaVik.ViewModels;
 using ValtaVik.Views;
 using Xamarin.Essentials;
@@ -24,15 +22,13 @@ namespace ValtaVik.Tests
         [Fact]
         public async Task SnapshotsAreCreatedSharedDeletedImportedAndRestored()
         {
-            var app = await TestApp.StartAsync();
-            await app.WaitForPageAsync<FirstTimeLaunch>();
+            var app = await TestApp.StartAsync(homeCurrency: "EUR");
             var repository = app.App.Container.Resolve<IPortfolioRepository>();
-            app.App.Container.Resolve<ISettings>().Currency.Value = "EUR";
-            await TestApp.OnMain(async () =>
-            {
-                await AddPortfolio(repository, "Savings", ("House", 250000));
-                await AddPortfolio(repository, "Stocks", ("Cash", 1000), ("Car", 20000));
-            });
+            var savings = await TestData.PortfolioAsync(app, "Savings", "EUR");
+            await TestData.ManualAssetAsync(savings, "House", 250000, earlierValue: 125000, daysAgo: 30);
+            var stocks = await TestData.PortfolioAsync(app, "Stocks", "EUR");
+            await TestData.ManualAssetAsync(stocks, "Cash", 1000, earlierValue: 500, daysAgo: 30);
+            await TestData.ManualAssetAsync(stocks, "Car", 20000, earlierValue: 10000, daysAgo: 30);
             var holdings = await Holdings(repository);
 
             // Create: the new snapshot is listed with its creation time and summary.
@@ -90,6 +86,8 @@ namespace ValtaVik.Tests
             await TestApp.Until(() => repository.GetPortfolios().Count() == 2);
             Assert.Equal(new[] { "Savings", "Stocks" }, repository.GetPortfolios().Select(x => x.Name.Value).OrderBy(x => x));
             Assert.Equal(holdings, await Holdings(repository));
+            var dashboard = await app.DashboardAsync();
+            await TestApp.Until(() => dashboard.Portfolios.Select(x => x.Name.Value).OrderBy(x => x).SequenceEqual(new[] { "Savings", "Stocks" }));
 
             // Help shows the help popup.
             page = await OpenBackupsAsync(app);
@@ -97,27 +95,6 @@ namespace ValtaVik.Tests
             var popup = page.FindByName<SfPopupLayout>("popUp");
             Assert.True(popup.IsOpen);
             Assert.Contains(popup.PopupView.PopupContent.Descendants().OfType<Label>(), x => x.FormattedText?.ToString().Contains("Create Snapshot:") == true);
-        }
-
-        static async Task AddPortfolio(IPortfolioRepository repository, string name, params (string Name, double Quantity)[] assets)
-        {
-            var portfolio = repository.CreateEmptyPortfolio();
-            portfolio.Name.Value = name;
-            portfolio.Currency.Value = "EUR";
-            await portfolio.Save(true);
-            foreach (var (assetName, quantity) in assets)
-            {
-                var asset = portfolio.CreateEmptyAsset();
-                asset.IsManual.Value = true;
-                asset.Name.Value = assetName;
-                asset.Currency.Value = "EUR";
-                asset.Quantity.Value = quantity;
-                await asset.Save(true);
-                var earlier = asset.CreateEmptyValuation();
-                earlier.Date = DateTime.Today.AddDays(-30);
-                earlier.Quantity = quantity / 2;
-                await earlier.Save();
-            }
         }
 
         /// <summary>Every valuation of every asset, as portfolio/asset/date=quantity.</summary>
@@ -130,15 +107,12 @@ namespace ValtaVik.Tests
             return holdings.OrderBy(x => x).ToArray();
         });
 
-        static async Task<Backups> OpenBackupsAsync(TestApp app)
-        {
-            await TestApp.OnMain(() => app.App.Container.Resolve<INavigationService>().NavigateAsync(app.App.Container.Resolve<NavigationHelper>().GetBackupsUri()));
-            return await TestApp.OnMain(() => (Backups)app.CurrentPage);
-        }
+        static Task<Backups> OpenBackupsAsync(TestApp app) => app.OpenFromMenuAsync<Backups>("Backup");
 
         static Task Tap(Backups page, ICommand command) =>
             TestApp.OnMain(() => page.Descendants().OfType<ImageButton>().Single(x => x.Command == command).SendClicked());
 
+        /// <summary>Restores the listed backup with the choice from the action sheet; the app then shows the dashboard.</summary>
         static async Task Restore(TestApp app, Backups page, string choice)
         {
             var viewModel = (BackupsViewModel)page.BindingContext;
@@ -146,6 +120,7 @@ namespace ValtaVik.Tests
             await Tap(page, viewModel.Backups.Single().RestoreCommand);
             HeadlessPlatform.ActionSheetAnswer = null;
             await TestApp.Until(() => !viewModel.IsBusy.Value);
+            await app.WaitForPageAsync<Dashboard>();
         }
     }
 }

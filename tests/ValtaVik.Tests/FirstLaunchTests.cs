@@ -25,6 +25,7 @@ namespace ValtaVik.Tests
             await TestApp.OnMain(() => picker.SelectItem(Currencies.AvailableCurrenciesDict[CurrencyCode.EUR]));
             await TestApp.OnMain(() => picker.SendOkClicked());
             await TestApp.Until(() => new SettingsModel().Currency.Value == CurrencyCode.EUR);
+            await app.WaitForPageAsync<Dashboard>();
         }
     }
 }

@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Prism.Ioc;
-using Unity;
 using ValtaVik.Controls;
 using ValtaVik.Models;
 using ValtaVik.ViewModels;
@@ -29,8 +27,6 @@ namespace ValtaVik.Tests
             dialogs.Clear();
 
             var app = await TestApp.StartAsync(folder);
-            // Until MainPage is in the build (issue 5), a plain page stands at its route.
-            app.App.Container.Resolve<IUnityContainer>().RegisterType(typeof(object), typeof(ContentPage), "MainPage");
             var page = await app.WaitForPageAsync<PinCodeLoginPage>();
             var viewModel = (PinCodeLoginPageViewModel)page.BindingContext;
             await TestApp.Until(() => viewModel.IsDataInit);
@@ -51,7 +47,7 @@ namespace ValtaVik.Tests
             Assert.Equal(string.Empty, await TestApp.OnMain(() => pinView.Pin));
 
             await Type("1234");
-            await TestApp.Until(() => app.CurrentPage.GetType() == typeof(ContentPage));
+            await app.WaitForPageAsync<ValtaVik.Views.Dashboard>();
         }
     }
 }

@@ -2,12 +2,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Prism.Ioc;
-using Prism.Navigation;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.ComboBox;
 using ValtaVik.Models;
-using ValtaVik.Navigation;
 using ValtaVik.Utilities.StaticData;
 using ValtaVik.Views;
 using ValtaVik.Views.Popups;
@@ -21,20 +19,20 @@ namespace ValtaVik.Tests
         [Fact]
         public async Task SettingsChangeTheHomeCurrencyAndSetChangeAndDropThePin()
         {
-            var app = await TestApp.StartAsync();
-            await app.WaitForPageAsync<FirstTimeLaunch>();
+            var app = await TestApp.StartAsync(homeCurrency: CurrencyCode.EUR);
+            var savings = await TestData.PortfolioAsync(app, "Savings", CurrencyCode.EUR);
+            await TestData.ManualAssetAsync(savings, "Cash", 1000);
+            var dashboard = await app.DashboardAsync();
+            await TestApp.Until(() => dashboard.TotalValuationText.Value?.StartsWith("€") == true);
             var settings = app.App.Container.Resolve<ISettings>();
-            settings.Currency.Value = CurrencyCode.EUR;
-            // Until the menu is in the build (issue 5), the settings page is opened by its route.
-            await TestApp.OnMain(() => app.App.Container.Resolve<INavigationService>()
-                .NavigateAsync(app.App.Container.Resolve<NavigationHelper>().GetSettingsUri()));
-            var page = await app.WaitForPageAsync<SettingsPage>();
+            var page = await app.OpenFromMenuAsync<SettingsPage>("Settings");
             var dialogs = (HeadlessUserDialogs)UserDialogs.Instance;
             dialogs.Clear();
 
             var comboBox = await TestApp.OnMain(() => page.Descendants().OfType<SfComboBox>().Single());
             await TestApp.OnMain(() => comboBox.SendItemSelected(Currencies.AvailableCurrenciesDict[CurrencyCode.GBP]));
             Assert.Equal(CurrencyCode.GBP, new SettingsModel().Currency.Value);
+            await TestApp.Until(() => dashboard.TotalValuationText.Value?.StartsWith("£") == true);
 
             async Task SavePin(string pin, string confirmation)
             {
@@ -69,6 +67,10 @@ namespace ValtaVik.Tests
             await TestApp.OnMain(() => lockSwitch.SendToggled());
             Assert.False(new SettingsModel().IsPinCodeEnable.Value);
             Assert.False(await TestApp.OnMain(() => changeButton.IsVisible));
+
+            // The next start opens on the dashboard, with no PIN page.
+            var restarted = await app.RestartAsync();
+            await restarted.WaitForPageAsync<Dashboard>();
         }
     }
 }

@@ -24,20 +24,13 @@ using Xunit;
 namespace ValtaVik.Tests
 {
     /// <summary>
-    /// Announcements and the support chat, help, debug and about, opened by their routes.
+    /// Announcements and the support chat, help, debug and about, opened from the dashboard and the menu.
     /// </summary>
     public class SupportPagesTests : IDisposable
     {
         const string Welcome = "This is the support page. If you have questions, ideas or want to report some bug please let us know.";
 
         public void Dispose() => HeadlessPlatform.AlertAnswer = false;
-
-        static async Task<T> OpenAsync<T>(TestApp app, Func<NavigationHelper, string> uri) where T : Page
-        {
-            var navigationHelper = app.App.Container.Resolve<NavigationHelper>();
-            await TestApp.OnMain(() => app.App.Container.Resolve<INavigationService>().NavigateAsync(uri(navigationHelper)));
-            return await app.WaitForPageAsync<T>();
-        }
 
         /// <summary>Waits for an asynchronous condition, checked off the main thread.</summary>
         static async Task Eventually(Func<Task<bool>> condition)
@@ -59,11 +52,17 @@ namespace ValtaVik.Tests
             var folder = Directory.CreateTempSubdirectory("valtavik-").FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
             new SettingsModel { LastAnnouncementFetchTime = 1 }.Save();
-            var app = await TestApp.StartAsync(folder);
+            var app = await TestApp.StartAsync(folder, homeCurrency: "EUR");
             var announcements = app.App.Container.Resolve<IAnnouncementService>();
             await TestApp.Until(() => announcements.UnreadAnnouncements.Value == 2);
 
-            var page = await OpenAsync<AnnouncementsAndSupport>(app, x => x.GetAnnouncementsAndSupportUrl());
+            // The dashboard's bell shows the unread mail and opens the page.
+            var dashboard = await app.DashboardAsync();
+            var bell = await TestApp.OnMain(() => dashboard.View.Descendants().OfType<ImageButton>().Single(x => x.Command == dashboard.OpenAnnouncementsAndSupportCommand));
+            bool Unread() => ((FileImageSource)bell.Source).File == "MailClosedToolbar.png";
+            await TestApp.Until(Unread);
+            await TestApp.OnMain(() => bell.SendClicked());
+            var page = await app.WaitForPageAsync<AnnouncementsAndSupport>();
             var tabView = await TestApp.OnMain(() => page.Descendants().OfType<SfTabView>().Single());
             Assert.Equal("ANNOUNCEMENTS (2)", await TestApp.OnMain(() => tabView.Items[0].Title));
 
@@ -93,13 +92,19 @@ namespace ValtaVik.Tests
             await app.WaitForPageAsync<AnnouncementsAndSupport>();
             await TestApp.Until(() => list.ItemsSource.Cast<AnnouncementModel>().Single().Title == "Welcome to ValtaVik");
             Assert.Equal("ANNOUNCEMENTS (1)", await TestApp.OnMain(() => tabView.Items[0].Title));
+
+            // Reading the last unread one turns the bell back.
+            Assert.True(await TestApp.OnMain(Unread));
+            await TestApp.OnMain(() => list.SendItemTapped(list.ItemsSource.Cast<AnnouncementModel>().Single()));
+            await app.WaitForPageAsync<Announcement>();
+            await TestApp.Until(() => !Unread());
         }
 
         [Fact]
         public async Task HelpOpensItsLinksShowsTheChatAndRunsDiagnostics()
         {
-            var app = await TestApp.StartAsync();
-            var page = await OpenAsync<Help>(app, x => x.GetHelpUri());
+            var app = await TestApp.StartAsync(homeCurrency: "EUR");
+            var page = await app.OpenFromMenuAsync<Help>("Help");
 
             await TestApp.OnMain(() =>
             {
@@ -134,21 +139,25 @@ namespace ValtaVik.Tests
         [Fact]
         public async Task DebugShowsStatsClearsPortfoliosLogsAnErrorAndLogsOut()
         {
-            var app = await TestApp.StartAsync();
-            app.App.Container.Resolve<ISettings>().Currency.Value = "EUR";
+            var app = await TestApp.StartAsync(homeCurrency: "EUR");
             var repository = app.App.Container.Resolve<IPortfolioRepository>();
-            await TestApp.OnMain(async () =>
-            {
-                var portfolio = repository.CreateEmptyPortfolio();
-                portfolio.Name.Value = "Savings";
-                portfolio.Currency.Value = "EUR";
-                await portfolio.Save(true);
-            });
+            await TestData.PortfolioAsync(app, "Savings", "EUR");
+            var dashboard = await app.DashboardAsync();
+            await TestApp.Until(() => dashboard.Portfolios.Count == 1);
             await app.App.Container.Resolve<IMarketDataService>().GetPrices("NASDAQ:AAPL", new DateTime(2025, 1, 8), new DateTime(2025, 1, 10));
             await Eventually(async () => await app.App.Container.Resolve<IPriceDatabase>().GetStats() != "");
 
+            // Six taps on the menu's version add the Debug entry.
+            var menu = await app.ShowMenuAsync();
+            await TestApp.OnMain(() =>
+            {
+                var version = menu.Descendants().OfType<Label>().Single(x => x.Text?.StartsWith("Version ") == true);
+                for (var i = 0; i < 6; i++)
+                    ((TapGestureRecognizer)version.GestureRecognizers.Single()).SendTapped(version);
+            });
+            Assert.True(app.App.Container.Resolve<ISettings>().EnableDebugMode.Value);
             HeadlessPlatform.AlertAnswer = true;
-            var page = await OpenAsync<Debug>(app, x => x.GetDebugUri());
+            var page = await app.OpenFromMenuAsync<Debug>("Debug");
             var buttons = await TestApp.OnMain(() => page.Descendants().OfType<Button>().ToList());
             Task Tap(string text) => TestApp.OnMain(() => buttons.Single(x => x.Text == text).SendClicked());
 
@@ -160,6 +169,7 @@ namespace ValtaVik.Tests
 
             await Tap("Clear all portfolios");
             await TestApp.Until(() => !repository.GetPortfolios().Any());
+            await TestApp.Until(() => dashboard.Portfolios.Count == 0 && dashboard.ShowNoPortfoliosHelp.Value);
 
             var logFile = app.App.Container.Resolve<ILogService>().LogFileName;
             await Tap("App center exception");
@@ -174,8 +184,10 @@ namespace ValtaVik.Tests
         [Fact]
         public async Task AboutOpensByItsRoute()
         {
-            var app = await TestApp.StartAsync();
-            var page = await OpenAsync<About>(app, x => x.GetAboutUri());
+            var app = await TestApp.StartAsync(homeCurrency: "EUR");
+            var uri = app.App.Container.Resolve<NavigationHelper>().GetAboutUri();
+            await TestApp.OnMain(() => app.App.Container.Resolve<INavigationService>().NavigateAsync(uri));
+            var page = await app.WaitForPageAsync<About>();
 
             Assert.Contains("About", await Texts(page));
         }

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Headless;
 using Prism.Navigation;
 using ValtaVik.Example;
 using ValtaVik.Models;
 using ValtaVik.Tests.Server;
+using ValtaVik.ViewModels;
 using Xamarin.Forms;
 using Xunit;
 
@@ -66,6 +68,36 @@ namespace ValtaVik.Tests
         {
             await HeadlessPlatform.WaitUntilAsync(() => CurrentPage is T);
             return await OnMain(() => (T)CurrentPage);
+        }
+
+        /// <summary>The dashboard's view model, once the dashboard shows.</summary>
+        public async Task<DashboardViewModel> DashboardAsync()
+        {
+            var page = await WaitForPageAsync<Views.Dashboard>();
+            return await OnMain(() => (DashboardViewModel)page.BindingContext);
+        }
+
+        /// <summary>Switches the main page to its Menu tab, as a tap on the tab does.</summary>
+        public async Task<Views.Menu> ShowMenuAsync()
+        {
+            await OnMain(() =>
+            {
+                var tabs = (TabbedPage)App.MainPage;
+                tabs.CurrentPage = tabs.Children.Single(x => ((NavigationPage)x).RootPage is Views.Menu);
+            });
+            return await WaitForPageAsync<Views.Menu>();
+        }
+
+        /// <summary>Taps the menu's item of that name, as the user does, and waits for its page.</summary>
+        public async Task<T> OpenFromMenuAsync<T>(string item) where T : Page
+        {
+            var menu = await ShowMenuAsync();
+            await OnMain(() =>
+            {
+                var list = menu.FindByName<ListView>("ListViewMenu");
+                list.SelectedItem = list.ItemsSource.Cast<MenuItemViewModel>().Single(x => x.Name == item);
+            });
+            return await WaitForPageAsync<T>();
         }
 
         public static Task OnMain(Action action) => HeadlessPlatform.InvokeAsync(action);
