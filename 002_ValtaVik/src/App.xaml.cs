@@ -91,6 +91,9 @@ namespace ValtaVik
             containerRegistry.RegisterForNavigation<Help, HelpViewModel>("Help");
             containerRegistry.RegisterForNavigation<Debug, DebugViewModel>("Debug");
             containerRegistry.RegisterForNavigation<About, AboutViewModel>("About");
+            containerRegistry.RegisterForNavigation<NewAsset, NewAssetViewModel>("NewAsset");
+            containerRegistry.RegisterForNavigation<EditAssetPage, EditAssetPageViewModel>("EditAssetPage");
+            containerRegistry.RegisterForNavigation<HistoricalValuationsPage, HistoricalValuationsPageViewModel>("HistoricalValuationsPage");
         }
 
         protected override void OnSleep()

@@ -6,6 +6,7 @@ using Reactive.Bindings;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using ValtaVik.Database.Portfolio;
+using ValtaVik.Enums;
 using ValtaVik.Events;
 using ValtaVik.Managers.Abstract;
 using ValtaVik.Models;
@@ -153,7 +154,7 @@ namespace ValtaVik.ViewModels
 
         private async void OnItemAction(ValuationModel valuation)
         {
-            if (valuation.Action == ValuationModel.ValuationAction.Delete)
+            if (valuation.Action == ValuationActionEnum.Delete)
             {
                 // At least one entry must remain, so deleting the only entry is refused.
                 if (ValuationsList.Count <= 1)

@@ -114,7 +114,7 @@ namespace ValtaVik.ViewModels
               return new List<ServerAsset>();
             }
 
-            var results = await _marketDataService.GetAssets(pair.text, pair.assetType == AssetType.Stock ? AssetSearchType.Stocks : AssetSearchType.Crypto);
+            var results = await _marketDataService.GetAssets(pair.text, pair.assetType == AssetType.Stock ? AssetSearchType.Stock : AssetSearchType.Crypto);
 
             // Only the search whose text is still current clears the marker and publishes results.
             // The marker is cleared here, and IsSearchingAssets is derived from it, so the

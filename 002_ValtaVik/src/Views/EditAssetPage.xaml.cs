@@ -12,6 +12,7 @@ namespace ValtaVik.Views
     {
         public EditAssetPage()
         {
+            // Builds the compiled XAML tree; named elements are null until this runs.
             InitializeComponent();
 
             // Subscribed after InitializeComponent so the page is wired to whichever view model
