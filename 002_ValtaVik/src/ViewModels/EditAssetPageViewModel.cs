@@ -184,8 +184,9 @@ namespace ValtaVik.ViewModels
         public void OnNavigatedFrom(INavigationParameters parameters)
         {
             // Leaving the page always saves, so edits to name and note persist without an explicit
-            // save.
-            Save(true);
+            // save; a deleted asset is not saved again, which would write a valuation for it.
+            if (_portfolio.GetAsset(_asset.AssetId) != null)
+                Save(true);
         }
 
         public void OnNavigatedTo(INavigationParameters parameters)
