@@ -93,6 +93,9 @@ namespace ValtaVik
             containerRegistry.RegisterForNavigation<About, AboutViewModel>("About");
             containerRegistry.RegisterForNavigation<NewPortfolio, NewPortfolioViewModel>();
             containerRegistry.RegisterForNavigation<Views.Portfolio, PortfolioViewModel>();
+            containerRegistry.RegisterForNavigation<NewAsset, NewAssetViewModel>("NewAsset");
+            containerRegistry.RegisterForNavigation<EditAssetPage, EditAssetPageViewModel>("EditAssetPage");
+            containerRegistry.RegisterForNavigation<HistoricalValuationsPage, HistoricalValuationsPageViewModel>("HistoricalValuationsPage");
         }
 
         protected override void OnSleep()
