@@ -5,23 +5,22 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Headless;
 using Prism.Ioc;
-using Prism.Navigation;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.SfNumericTextBox.XForms;
 using ValtaVik.Database.Portfolio;
 using ValtaVik.Models;
-using ValtaVik.Navigation;
 using ValtaVik.Utilities.StaticData;
 using ValtaVik.ViewModels;
 using ValtaVik.Views;
 using ValtaVik.Views.Popups;
 using Xamarin.Forms;
 using Xunit;
+using Portfolio = ValtaVik.Views.Portfolio;
 
 namespace ValtaVik.Tests
 {
-    /// <summary>Jobs 10 to 16: the asset pages, opened from the dashboard's navigation stack.</summary>
+    /// <summary>Jobs 10 to 16: the asset pages, opened from a portfolio's page.</summary>
     public class AssetTests : IDisposable
     {
         public void Dispose()
@@ -37,11 +36,28 @@ namespace ValtaVik.Tests
             return (app, await TestData.PortfolioAsync(app, "Savings", "EUR"));
         }
 
-        static async Task<T> OpenAsync<T>(TestApp app, Func<NavigationHelper, string> uri) where T : Page
+        /// <summary>Runs the portfolio page's add-asset entry, its toolbar item, and waits for the new asset page.</summary>
+        static async Task<NewAsset> AddAssetAsync(TestApp app, Portfolio page)
         {
-            await TestApp.OnMain(() => app.App.Container.Resolve<INavigationService>().NavigateAsync(uri(app.App.Container.Resolve<NavigationHelper>())));
-            return await app.WaitForPageAsync<T>();
+            await TestApp.OnMain(() => ((IMenuItemController)page.ToolbarItems.Single()).Activate());
+            return await app.WaitForPageAsync<NewAsset>();
         }
+
+        /// <summary>Taps the named asset's row on the portfolio page, once it shows, and waits for its edit page.</summary>
+        static async Task<EditAssetPage> EditAsync(TestApp app, Portfolio page, string name)
+        {
+            await TestApp.Until(() => AssetRow(page, name) != null);
+            await TestApp.OnMain(() => page.Descendants().OfType<SfDataGrid>().Single().SendRowTapped(AssetRows(page).Single(x => x.Cells[0] == name).Asset));
+            return await app.WaitForPageAsync<EditAssetPage>();
+        }
+
+        /// <summary>The rows of the portfolio page's grid, each with its cells' texts: name, quantity and valuation; on the main thread.</summary>
+        static List<(AssetViewModel Asset, string[] Cells)> AssetRows(Portfolio page) => page.Descendants().OfType<SfDataGrid>().Single()
+            .Descendants().OfType<Grid>().Where(x => x.BindingContext is AssetViewModel)
+            .Select(x => ((AssetViewModel)x.BindingContext, x.Children.OfType<Label>().Select(l => l.Text).ToArray())).ToList();
+
+        /// <summary>The cells of the named asset's row, or null when the grid does not list it; on the main thread.</summary>
+        static string[] AssetRow(Portfolio page, string name) => AssetRows(page).SingleOrDefault(x => x.Cells[0] == name).Cells;
 
         /// <summary>The views of a type that the user sees: shown themselves and inside shown views.</summary>
         static List<T> Shown<T>(Element page) where T : VisualElement =>
@@ -71,7 +87,9 @@ namespace ValtaVik.Tests
         public async Task AManualAssetNeedsANameAndAddsItsValueToTheNetWorth()
         {
             var (app, portfolio) = await StartWithPortfolioAsync();
-            var page = await OpenAsync<NewAsset>(app, x => x.GetNewAssetUri(portfolio.PortfolioId));
+            var netWorth = (await app.DashboardAsync()).TotalValuationText;
+            var portfolioPage = await app.OpenPortfolioAsync(0);
+            var page = await AddAssetAsync(app, portfolioPage);
 
             await Tap(page, "Manual");
             await TestApp.OnMain(() => Shown<Entry>(page)[1].Text = "250000");
@@ -80,19 +98,19 @@ namespace ValtaVik.Tests
             await TestApp.OnMain(() => Shown<Entry>(page)[0].Text = "House");
             await Tap(page, "Save");
 
-            var dashboard = await app.WaitForPageAsync<Dashboard>();
-            var house = portfolio.Assets.Value.Single();
-            Assert.Equal("House", house.Name.Value);
-            await TestApp.Until(() => house.ValuationInPortfolioCurrencyDisplayText.Value == Currencies.ToUserPresentationText(250000, "EUR"));
-            var netWorth = ((DashboardViewModel)dashboard.BindingContext).TotalValuationText;
-            await TestApp.Until(() => netWorth.Value == Currencies.ToUserPresentationText(250000, "EUR"));
+            Assert.Same(portfolioPage, await app.WaitForPageAsync<Portfolio>());
+            Assert.Equal("House", portfolio.Assets.Value.Single().Name.Value);
+            var value = Currencies.ToUserPresentationText(250000, "EUR");
+            await TestApp.Until(() => AssetRow(portfolioPage, "House")?.SequenceEqual(new[] { "House", value, value }) == true);
+            await TestApp.Until(() => netWorth.Value == value);
         }
 
         [Fact]
         public async Task AStockFoundBySearchIsSavedWithItsCodeAndPricedInThePortfolioCurrency()
         {
             var (app, portfolio) = await StartWithPortfolioAsync();
-            var page = await OpenAsync<NewAsset>(app, x => x.GetNewAssetUri(portfolio.PortfolioId));
+            var portfolioPage = await app.OpenPortfolioAsync(0);
+            var page = await AddAssetAsync(app, portfolioPage);
 
             await Tap(page, "Stock");
             await TestApp.OnMain(() => Shown<Entry>(page).Single().Text = "apple");
@@ -103,13 +121,15 @@ namespace ValtaVik.Tests
             await TestApp.OnMain(() => Shown<Entry>(page).Single().Text = "10");
             await Tap(page, "Save");
 
-            await app.WaitForPageAsync<Dashboard>();
+            await app.WaitForPageAsync<Portfolio>();
             var apple = portfolio.Assets.Value.Single();
             Assert.Equal("NASDAQ:AAPL", apple.AutoKey.Value);
             Assert.Equal("Apple Inc.", apple.Name.Value);
             // The stand-in's last prices: AAPL at 244.49 USD, a dollar at 0.9487 EUR.
             await TestApp.Until(() => apple.ValuationInPortfolioCurrency.Value.HasValue);
             Assert.Equal(10 * 244.49 * 0.9487, apple.ValuationInPortfolioCurrency.Value.Value, 6);
+            var value = Currencies.ToUserPresentationText(apple.ValuationInPortfolioCurrency.Value.Value, "EUR");
+            await TestApp.Until(() => AssetRow(portfolioPage, "Apple Inc.")?.SequenceEqual(new[] { "Apple Inc.", "10", value }) == true);
         }
 
         [Fact]
@@ -117,7 +137,8 @@ namespace ValtaVik.Tests
         {
             var (app, portfolio) = await StartWithPortfolioAsync();
             var house = await TestData.ManualAssetAsync(portfolio, "House", 250000);
-            var page = await OpenAsync<EditAssetPage>(app, x => x.GetEditAssetUri(house));
+            var portfolioPage = await app.OpenPortfolioAsync(0);
+            var page = await EditAsync(app, portfolioPage, "House");
 
             await TestApp.OnMain(() =>
             {
@@ -125,11 +146,12 @@ namespace ValtaVik.Tests
                 Shown<Entry>(page)[2].Text = "300000";
             });
             await Tap(page, "Save");
+            await app.GoBackAsync();
 
-            await TestApp.Until(() => house.DisplayName.Value == "Cottage" && house.LastValuations.Value.FirstOrDefault()?.Quantity == 300000
-                && house.ValuationInPortfolioCurrencyDisplayText.Value == Currencies.ToUserPresentationText(300000, "EUR"));
+            var value = Currencies.ToUserPresentationText(300000, "EUR");
+            await TestApp.Until(() => AssetRow(portfolioPage, "Cottage")?.SequenceEqual(new[] { "Cottage", value, value }) == true);
+            await UntilStored(async () => (await Database(app).GetValuationsAsync(house.AssetId, 1)).FirstOrDefault()?.Quantity == 300000);
             Assert.Equal("Cottage", (await Database(app).GetAssetAsync(house.AssetId)).Name);
-            Assert.Equal(300000, (await Database(app).GetValuationsAsync(house.AssetId, 1)).Single().Quantity);
         }
 
         [Fact]
@@ -137,19 +159,29 @@ namespace ValtaVik.Tests
         {
             var (app, portfolio) = await StartWithPortfolioAsync();
             var house = await TestData.ManualAssetAsync(portfolio, "House", 250000);
-            var page = await OpenAsync<EditAssetPage>(app, x => x.GetEditAssetUri(house));
+            var portfolioPage = await app.OpenPortfolioAsync(0);
+            var page = await EditAsync(app, portfolioPage, "House");
 
             HeadlessPlatform.AlertAnswer = true;
             await Tap(page, "Archive");
-            await app.WaitForPageAsync<Dashboard>();
+            Assert.Same(portfolioPage, await app.WaitForPageAsync<Portfolio>());
             Assert.True(house.IsArchived.Value);
             await TestApp.Until(() => house.ValuationInPortfolioCurrency.Value == 0);
+            await TestApp.Until(() => AssetRow(portfolioPage, "House") == null);
 
-            page = await OpenAsync<EditAssetPage>(app, x => x.GetEditAssetUri(house));
+            var archived = await app.OpenArchivedAssetsAsync(portfolioPage, 1);
+            page = await EditAsync(app, archived, "House");
             Assert.DoesNotContain(await TestApp.OnMain(() => Shown<Button>(page)), x => x.Text == "Archive");
             await Tap(page, "Unarchive");
+
+            // The edit page and both portfolio pages give way to one portfolio page, which lists the asset.
+            await TestApp.Until(() => app.CurrentPage is Portfolio shown && shown != portfolioPage && shown != archived);
+            var unarchived = (Portfolio)app.CurrentPage;
+            await TestApp.Until(() => AssetRow(unarchived, "House") != null);
             Assert.False(house.IsArchived.Value);
             await UntilStored(async () => !(await Database(app).GetAssetAsync(house.AssetId)).IsArchived);
+            await app.GoBackAsync();
+            Assert.IsType<Dashboard>(app.CurrentPage);
         }
 
         [Fact]
@@ -158,7 +190,8 @@ namespace ValtaVik.Tests
             var (app, savings) = await StartWithPortfolioAsync();
             var holiday = await TestData.PortfolioAsync(app, "Holiday", "EUR");
             var house = await TestData.ManualAssetAsync(savings, "House", 250000, earlierValue: 240000);
-            var page = await OpenAsync<EditAssetPage>(app, x => x.GetEditAssetUri(house));
+            var savingsPage = await app.OpenPortfolioAsync(0);
+            var page = await EditAsync(app, savingsPage, "House");
             Assert.False(await Enabled(page, "Move"));
 
             await TestApp.OnMain(() => Shown<Picker>(page).Single().SelectedItem = holiday);
@@ -170,6 +203,12 @@ namespace ValtaVik.Tests
             Assert.Equal("House", moved.Name.Value);
             Assert.Equal(new[] { 250000.0, 240000.0 }, (await moved.GetAllValuationsAsync()).Select(x => x.Quantity));
             Assert.Empty(await Database(app).GetValuationsAsync(house.AssetId, int.MaxValue));
+
+            await app.GoBackAsync();
+            await TestApp.Until(() => AssetRow(savingsPage, "House") == null);
+            await app.GoBackAsync();
+            var holidayPage = await app.OpenPortfolioAsync(1);
+            await TestApp.Until(() => AssetRow(holidayPage, "House") != null);
         }
 
         [Fact]
@@ -177,7 +216,8 @@ namespace ValtaVik.Tests
         {
             var (app, portfolio) = await StartWithPortfolioAsync();
             var house = await TestData.ManualAssetAsync(portfolio, "House", 250000, earlierValue: 240000);
-            var page = await OpenAsync<EditAssetPage>(app, x => x.GetEditAssetUri(house));
+            var portfolioPage = await app.OpenPortfolioAsync(0);
+            var page = await EditAsync(app, portfolioPage, "House");
 
             HeadlessPlatform.AlertAnswer = false;
             await Tap(page, "Delete");
@@ -186,7 +226,8 @@ namespace ValtaVik.Tests
 
             HeadlessPlatform.AlertAnswer = true;
             await Tap(page, "Delete");
-            await app.WaitForPageAsync<Dashboard>();
+            Assert.Same(portfolioPage, await app.WaitForPageAsync<Portfolio>());
+            await TestApp.Until(() => AssetRow(portfolioPage, "House") == null);
             Assert.Empty(portfolio.Assets.Value);
             Assert.Null(await Database(app).GetAssetAsync(house.AssetId));
             Assert.Empty(await Database(app).GetValuationsAsync(house.AssetId, int.MaxValue));
@@ -197,7 +238,7 @@ namespace ValtaVik.Tests
         {
             var (app, portfolio) = await StartWithPortfolioAsync();
             var house = await TestData.ManualAssetAsync(portfolio, "House", 250000, earlierValue: 240000);
-            var editPage = await OpenAsync<EditAssetPage>(app, x => x.GetEditAssetUri(house));
+            var editPage = await EditAsync(app, await app.OpenPortfolioAsync(0), "House");
             await Tap(editPage, "Historical valuations");
             var page = await app.WaitForPageAsync<HistoricalValuationsPage>();
             await TestApp.Until(() => Rows(page).Count == 2);

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Headless;
 using Prism.Ioc;
-using Prism.Navigation;
 using Syncfusion.ListView.XForms;
 using Syncfusion.SfChart.XForms;
 using Syncfusion.SfDataGrid.XForms;
@@ -44,7 +43,7 @@ namespace ValtaVik.Tests
             var saved = Repository(app).GetPortfolios().Single();
             Assert.Equal(("Savings", "EUR"), (saved.Name.Value, saved.Currency.Value));
             // The form is gone: back leads to the dashboard, which shows the new tile.
-            await TestApp.OnMain(() => app.App.Container.Resolve<INavigationService>().GoBackAsync());
+            await app.GoBackAsync();
             Assert.Same(dashboard, app.CurrentPage);
             Assert.Contains("Savings", await TestApp.OnMain(() => Shown(dashboard)));
         }
@@ -53,20 +52,19 @@ namespace ValtaVik.Tests
         public async Task APortfolioShowsItsAssetsItsArchivedAssetsBehindTheLinkAndItsCharts()
         {
             var app = await TestApp.StartAsync(homeCurrency: "EUR");
-            var dashboard = await app.WaitForPageAsync<Dashboard>();
+            await app.WaitForPageAsync<Dashboard>();
             await AddPortfolio(app, "Savings", "House", "Old car");
             await HeadlessPlatform.InvokeAsync(() => Repository(app).GetPortfolios().Single().Assets.Value[1].Archive());
 
-            var page = await Open(app, dashboard, 0);
+            var page = await app.OpenPortfolioAsync(0);
             // Name, quantity (a manual asset's quantity is its amount) and valuation.
             await TestApp.Until(() => Shown(page).Contains("House") && Shown(page).Count(x => x == "€250,000") == 2);
             Assert.DoesNotContain("Old car", await TestApp.OnMain(() => Shown(page)));
 
-            var link = await TestApp.OnMain(() => page.Descendants().OfType<Label>().Single(x => x.Text == "Archived assets (1)"));
-            await TestApp.OnMain(() => link.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(link));
-            await TestApp.Until(() => app.CurrentPage is Portfolio archived && archived != page && Shown(archived).Contains("Old car"));
-            Assert.DoesNotContain("House", await TestApp.OnMain(() => Shown(app.CurrentPage)));
-            Assert.Equal("Archived assets", app.CurrentPage.Title);
+            var archived = await app.OpenArchivedAssetsAsync(page, 1);
+            await TestApp.Until(() => Shown(archived).Contains("Old car"));
+            Assert.DoesNotContain("House", await TestApp.OnMain(() => Shown(archived)));
+            Assert.Equal("Archived assets", archived.Title);
 
             var tabs = await TestApp.OnMain(() => page.Descendants().OfType<SfTabView>().Single());
             await TestApp.OnMain(() => tabs.SendTabTapped(1));
@@ -81,7 +79,7 @@ namespace ValtaVik.Tests
             var dashboard = await app.WaitForPageAsync<Dashboard>();
             await AddPortfolio(app, "Savings", "Cash");
             var assetId = Repository(app).GetPortfolios().Single().Assets.Value.Single().AssetId;
-            var page = await Open(app, dashboard, 0);
+            var page = await app.OpenPortfolioAsync(0);
             await TestApp.Until(() => Shown(dashboard).Contains("€250,000"));
             var tabs = await TestApp.OnMain(() => page.Descendants().OfType<SfTabView>().Single());
             await TestApp.OnMain(() => tabs.SendTabTapped(2));
@@ -125,7 +123,7 @@ namespace ValtaVik.Tests
             await TestApp.Until(() => Repository(app).GetPortfolios().First().Name.Value == "Cash");
 
             // The archived asset is not shown, so the third row is Bike.
-            var page = await Open(app, dashboard, 1);
+            var page = await app.OpenPortfolioAsync(1);
             await TestApp.Until(() => Shown(page).Contains("Bike"));
             await TestApp.OnMain(() => page.Descendants().OfType<SfDataGrid>().Single().SendRowDrag(3, 1));
 
@@ -162,17 +160,6 @@ namespace ValtaVik.Tests
                 Assert.True(await asset.Save(true));
             }
         });
-
-        /// <summary>Taps the dashboard tile at the index and waits for its portfolio page.</summary>
-        static async Task<Portfolio> Open(TestApp app, Dashboard dashboard, int index)
-        {
-            await TestApp.OnMain(() =>
-            {
-                var tiles = dashboard.Descendants().OfType<SfListView>().Single();
-                tiles.SendItemTapped(((DashboardViewModel)dashboard.BindingContext).Portfolios[index]);
-            });
-            return await app.WaitForPageAsync<Portfolio>();
-        }
 
         /// <summary>The texts of the labels shown on the element, hidden tabs and rows left out; on the main thread.</summary>
         static string[] Shown(Element element) => element.Descendants().OfType<Label>().Where(IsShown).Select(x => x.Text).ToArray();

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Headless;
+using Prism.Ioc;
 using Prism.Navigation;
 using Reactive.Bindings;
 using ValtaVik.Example;
@@ -102,6 +103,31 @@ namespace ValtaVik.Tests
             });
             return await WaitForPageAsync<T>();
         }
+
+        /// <summary>Taps the dashboard's tile at the index, as the user does, and waits for its portfolio page.</summary>
+        public async Task<Views.Portfolio> OpenPortfolioAsync(int index)
+        {
+            var dashboard = await WaitForPageAsync<Views.Dashboard>();
+            await OnMain(() => dashboard.Descendants().OfType<Syncfusion.ListView.XForms.SfListView>().Single()
+                .SendItemTapped(((DashboardViewModel)dashboard.BindingContext).Portfolios[index]));
+            return await WaitForPageAsync<Views.Portfolio>();
+        }
+
+        /// <summary>
+        /// Taps the portfolio page's link "Archived assets (count)", once it shows, and waits for the
+        /// page of archived assets it opens.
+        /// </summary>
+        public async Task<Views.Portfolio> OpenArchivedAssetsAsync(Views.Portfolio page, int count)
+        {
+            Label Link() => page.Descendants().OfType<Label>().SingleOrDefault(x => x.Text == $"Archived assets ({count})" && x.IsVisible);
+            await Until(() => Link() != null);
+            await OnMain(() => Link().GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(Link()));
+            await HeadlessPlatform.WaitUntilAsync(() => CurrentPage is Views.Portfolio archived && archived != page);
+            return await OnMain(() => (Views.Portfolio)CurrentPage);
+        }
+
+        /// <summary>Goes back from the page on top, as the back button does.</summary>
+        public Task GoBackAsync() => OnMain(() => App.Container.Resolve<INavigationService>().GoBackAsync());
 
         public static Task OnMain(Action action) => HeadlessPlatform.InvokeAsync(action);
 
