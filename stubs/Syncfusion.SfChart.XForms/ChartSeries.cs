@@ -1,6 +1,8 @@
 // Stand-in for Syncfusion's SfChart series (not served here): a series holds its data (ItemsSource,
 // read through XBindingPath and YBindingPath) and its settings; nothing is drawn here.
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 
 namespace Syncfusion.SfChart.XForms
@@ -39,6 +41,19 @@ namespace Syncfusion.SfChart.XForms
         public bool EnableTooltip { get; set; }
 
         public ChartDataMarker DataMarker { get; set; }
+
+        /// <summary>
+        /// The points a renderer would plot: each item's values at XBindingPath and YBindingPath. An
+        /// item that lacks either value is not plotted, so without both paths there are none.
+        /// </summary>
+        public IList<(object X, object Y)> GetPoints() =>
+            (ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>())
+                .Select(item => (X: Read(item, XBindingPath), Y: Read(item, YBindingPath)))
+                .Where(point => point.X != null && point.Y != null)
+                .ToList();
+
+        static object Read(object item, string path) =>
+            path == null ? null : item?.GetType().GetProperty(path)?.GetValue(item);
     }
 
     public class LineSeries : ChartSeries

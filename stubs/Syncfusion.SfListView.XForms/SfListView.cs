@@ -65,7 +65,7 @@ namespace Syncfusion.ListView.XForms
             set => SetValue(SelectionModeProperty, value);
         }
 
-        /// <summary>Held for the XAML that sets it; a drag comes in through <see cref="SendItemDrag"/> whatever its value.</summary>
+        /// <summary>None, the default, disables dragging: <see cref="SendItemDrag"/> then does nothing.</summary>
         public DragStartMode DragStartMode
         {
             get => (DragStartMode)GetValue(DragStartModeProperty);
@@ -101,10 +101,16 @@ namespace Syncfusion.ListView.XForms
         /// <summary>
         /// Plays the renderer's part for a drag of the item at index <paramref name="from"/> (0-based) that is
         /// dropped at index <paramref name="to"/>: raises ItemDragging for the start and the drop, then, if
-        /// DragDropController.UpdateSource is set, moves the item in ItemsSource.
+        /// DragDropController.UpdateSource is set, moves the item in ItemsSource. Nothing happens while
+        /// DragStartMode is None, as no drag starts.
         /// </summary>
         public void SendItemDrag(int from, int to)
         {
+            if (DragStartMode == DragStartMode.None)
+            {
+                return;
+            }
+
             var items = Items();
             if (from < 0 || from >= items.Length || to < 0 || to >= items.Length)
             {

@@ -58,7 +58,7 @@ namespace ValtaVik.Tests
             var (_, page, viewModel) = await StartWithPortfoliosAsync();
 
             await TestApp.Until(() => viewModel.TotalValuationText.Value?.StartsWith("€") == true && viewModel.AsOfString.Value != "");
-            await TestApp.Until(() => Find<SfChart>(page).Series.Single().ItemsSource is System.Collections.ICollection points && points.Count > 1);
+            await TestApp.Until(() => Find<SfChart>(page).Series.Single().GetPoints().Count > 1);
             var tiles = await TestApp.OnMain(() => Find<SfListView>(page).Descendants().OfType<Label>().Select(x => x.Text).ToList());
             Assert.Contains("Savings", tiles);
             Assert.Contains("Shares", tiles);
@@ -73,17 +73,23 @@ namespace ValtaVik.Tests
         {
             var (app, page, viewModel) = await StartWithPortfoliosAsync();
 
+            await TestApp.Until(() => viewModel.PnL1Description == "Today" && viewModel.Portfolios.All(x => !string.IsNullOrEmpty(x.PnL1Description)));
+            var tileDates = viewModel.Portfolios.Select(x => x.PnL1Description).ToList();
             await TestApp.OnMain(() => viewModel.OpenSettingsCommand.Execute());
             var popup = await TestApp.OnMain(() => PopupNavigation.Instance.PopupStack.OfType<DashboardSettingsPopupPage>().Single());
             await TestApp.OnMain(() =>
             {
                 popup.Descendants().OfType<Switch>().First().IsToggled = false;
                 var picker = popup.Descendants().OfType<Picker>().Single();
-                picker.SelectedItem = viewModel.AvailablePriceComparisons.First(x => x.ComparisonType == PricesComparisonType.StartOfWeek);
+                picker.SelectedItem = viewModel.AvailablePriceComparisons.First(x => x.ComparisonType == PricesComparisonType.Lifetime);
             });
             Assert.False(await TestApp.OnMain(() => Find<SfChart>(page).IsVisible));
             Assert.Equal(PricesComparisonType.Today, viewModel.SelectedPriceComparison.Value.ComparisonType);
-            Assert.EndsWith("🔒", viewModel.AvailablePriceComparisons.First(x => x.ComparisonType == PricesComparisonType.StartOfWeek).Description);
+            Assert.EndsWith("🔒", viewModel.AvailablePriceComparisons.First(x => x.ComparisonType == PricesComparisonType.Lifetime).Description);
+            // The locked period reaches no P/L and is not saved.
+            Assert.Equal("Today", viewModel.PnL1Description);
+            Assert.Equal(tileDates, viewModel.Portfolios.Select(x => x.PnL1Description));
+            Assert.Equal("Today", app.App.Container.Resolve<SettingsModel>().DashboardPnlComparisonType);
 
             await TestApp.OnMain(() => popup.Descendants().OfType<Button>().Single().SendClicked());
             await TestApp.Until(() => PopupNavigation.Instance.PopupStack.Count == 0);

@@ -27,7 +27,7 @@ namespace ValtaVik.Tests
         {
             var app = await TestApp.StartAsync(homeCurrency: "EUR");
             var dashboard = await app.WaitForPageAsync<Dashboard>();
-            await TestApp.OnMain(() => ((DashboardViewModel)dashboard.BindingContext).AddPortfolioCommand.Execute());
+            await TestApp.OnMain(() => Button(dashboard, "Add portfolio").SendClicked());
             var form = await app.WaitForPageAsync<NewPortfolio>();
             var create = await TestApp.OnMain(() => form.Descendants().OfType<SfButton>().Single(x => x.Text == "Create"));
 
@@ -46,7 +46,20 @@ namespace ValtaVik.Tests
             await app.GoBackAsync();
             Assert.Same(dashboard, app.CurrentPage);
             Assert.Contains("Savings", await TestApp.OnMain(() => Shown(dashboard)));
+
+            // With a portfolio, "Add portfolio" hides and "+" asks what to create.
+            Assert.False(await TestApp.OnMain(() => Button(dashboard, "Add portfolio").IsVisible));
+            HeadlessPlatform.ActionSheetAnswer = "Create new Portfolio";
+            await TestApp.OnMain(() => Button(dashboard, "+").SendClicked());
+            form = await app.WaitForPageAsync<NewPortfolio>();
+            HeadlessPlatform.ActionSheetAnswer = null;
+            await TestApp.OnMain(() => form.Descendants().OfType<Entry>().Single().Text = "Cash");
+            await TestApp.OnMain(() => form.Descendants().OfType<SfButton>().Single(x => x.Text == "Create").SendClicked());
+            await app.WaitForPageAsync<Portfolio>();
+            Assert.Equal(new[] { "Savings", "Cash" }, Repository(app).GetPortfolios().Select(x => x.Name.Value));
         }
+
+        static Button Button(Page page, string text) => page.Descendants().OfType<Button>().Single(x => x.Text == text);
 
         [Fact]
         public async Task APortfolioShowsItsAssetsItsArchivedAssetsBehindTheLinkAndItsCharts()

@@ -42,7 +42,8 @@ namespace ValtaVik.Tests
         static Task Rate(Dashboard page, int stars) => TestApp.OnMain(() =>
         {
             var rating = page.Descendants().OfType<SfRating>().Single();
-            rating.SendStarTapped(stars);
+            if (stars > 0)
+                rating.SendStarTapped(stars);
             ((StackLayout)rating.Parent).Children.OfType<Button>().Single().SendClicked();
         });
 
@@ -56,6 +57,10 @@ namespace ValtaVik.Tests
             var (app, page, viewModel) = await RestartAsync(first, DueForRating);
             await TestApp.Until(() => viewModel.ShowRatingControl.Value);
             var reviews = CrossStoreReview.ReviewRequests.Count;
+            // With no star picked, Submit is disabled and the card stays.
+            await Rate(page, 0);
+            Assert.True(viewModel.ShowRatingControl.Value);
+            Assert.Null(app.App.Container.Resolve<ISettings>().Feedback);
             await Rate(page, 5);
             await TestApp.Until(() => CrossStoreReview.ReviewRequests.Count == reviews + 1);
             Assert.False(viewModel.ShowRatingControl.Value);

@@ -4,13 +4,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Headless;
 using Prism.Ioc;
-using Prism.Navigation;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Chat;
 using Syncfusion.XForms.TabView;
 using ValtaVik.Database.Prices;
 using ValtaVik.Models;
-using ValtaVik.Navigation;
 using ValtaVik.Services.Logging;
 using ValtaVik.Services.MarketDataService;
 using ValtaVik.Services.Session;
@@ -182,12 +180,10 @@ namespace ValtaVik.Tests
         }
 
         [Fact]
-        public async Task AboutOpensByItsRoute()
+        public async Task AboutOpensFromTheMenu()
         {
             var app = await TestApp.StartAsync(homeCurrency: "EUR");
-            var uri = app.App.Container.Resolve<NavigationHelper>().GetAboutUri();
-            await TestApp.OnMain(() => app.App.Container.Resolve<INavigationService>().NavigateAsync(uri));
-            var page = await app.WaitForPageAsync<About>();
+            var page = await app.OpenFromMenuAsync<About>("About");
 
             Assert.Contains("About", await Texts(page));
         }

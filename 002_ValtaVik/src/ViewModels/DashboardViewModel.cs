@@ -120,7 +120,7 @@ namespace ValtaVik.ViewModels
 
             Feedback = new ReactiveProperty<string>();
             OpenSubscriptionPageCommand = new DelegateCommand(OpenSubscriptionPage);
-            SubmitRatingCommand = new DelegateCommand(OnSubmitRating);
+            SubmitRatingCommand = new DelegateCommand(OnSubmitRating, () => CanSubmitRating.Value);
             CloseFeedbackFormCommand = new DelegateCommand(OnSubmitFeedbackForm);
             SubmitFeedbackFormCommand = new DelegateCommand(OnSubmitFeedbackForm);
             ShowFeedbackForm = new ReactiveProperty<bool>();
@@ -134,6 +134,7 @@ namespace ValtaVik.ViewModels
             RatingValue = new ReactiveProperty<double>();
             // A rating of zero means nothing has been picked yet.
             CanSubmitRating = RatingValue.Select(x => x > 0).ToReadOnlyReactiveProperty();
+            CanSubmitRating.Subscribe(_ => SubmitRatingCommand.RaiseCanExecuteChanged());
 
             // The nag appears only for non-premium users who have not closed it this session and
             // who gave feedback before today. With no feedback saved, it never appears. The
@@ -403,20 +404,19 @@ namespace ValtaVik.ViewModels
             SelectedPriceComparison.Subscribe(x =>
             {
                 // Choosing a premium comparison without a subscription resets the choice to the
-                // first free entry. That nested set runs this handler again, so the setting ends
-                // up saved as the free type. After that, the outer call still saves the premium
-                // type it was given.
-                if (!_storeService.IsPremiumSubscription.Value && x.IsPremium) { SelectedPriceComparison.Value = AvailablePriceComparisons.FirstOrDefault(b => !b.IsPremium); }
+                // first free entry. That nested set runs this handler again and saves the free
+                // type, so the premium type it was given is not saved.
+                if (!_storeService.IsPremiumSubscription.Value && x.IsPremium) { SelectedPriceComparison.Value = AvailablePriceComparisons.FirstOrDefault(b => !b.IsPremium); return; }
                 _settingsModel.DashboardPnlComparisonType = x.ComparisonType.ToString();
             });
             EnablePriceComparison.Subscribe(x => _settingsModel.DashboardEnablePriceComparison = x);
 
             // The PnL is recomputed whenever the history, the latest valuation, the selected
             // period or the currency changes. CombineLatest waits until each source has produced a
-            // value.
+            // value. A locked period, which the handler above has already reset, is skipped.
             HistoricalData.HistoricalData.CombineLatest(
                 _portfolioRepository.NetWorthHistoricalData.LatestValuation,
-                SelectedPriceComparison,
+                SelectedPriceComparison.Where(x => !x.IsLocked),
                 _settingsModel.Currency,
                 (historicalData, sum, comparison, currency) => new {
                     HistoricalData = historicalData,

@@ -67,6 +67,7 @@ namespace ValtaVik.ViewModels
             MenuItems.Add(new MenuItemViewModel("Backup", ImageSource.FromFile("Save_white.jpg"), _navigationHelper.GetBackupsUri()));
             MenuItems.Add(new MenuItemViewModel("Account", ImageSource.FromFile("Diamond.jpg"), _navigationHelper.GetAccountUri(false)));
             MenuItems.Add(new MenuItemViewModel("Help", ImageSource.FromFile("Help.jpg"), _navigationHelper.GetHelpUri()));
+            MenuItems.Add(new MenuItemViewModel("About", ImageSource.FromFile("About.jpg"), _navigationHelper.GetAboutUri()));
 
             if (_settings.EnableDebugMode.Value)
             {

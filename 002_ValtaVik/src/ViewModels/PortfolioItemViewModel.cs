@@ -39,9 +39,10 @@ namespace ValtaVik.ViewModels
             Name = portfolioModel.Name.ToReadOnlyReactiveProperty();
 
             // Recomputes profit and loss whenever prices, the total or the chosen comparison
-            // period changes; nothing runs until all three sources have produced a value.
+            // period changes; nothing runs until all three sources have produced a value. A
+            // locked period, which the dashboard resets, is skipped.
             _disposable.Add(portfolioModel.HistoricalData.HistoricalData.CombineLatest(portfolioModel.ValuationSum, 
-                                                                         dashboardViewModel.SelectedPriceComparison,
+                                                                         dashboardViewModel.SelectedPriceComparison.Where(x => !x.IsLocked),
                 (historicalData, sum, comparison) => new { HistoricalData = historicalData, Sum = sum,  Comparison = comparison.ComparisonType })
                             .Subscribe(x => UpdatePnL(x.HistoricalData, x.Sum, x.Comparison)));
         }

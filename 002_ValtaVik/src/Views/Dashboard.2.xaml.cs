@@ -44,11 +44,14 @@ public partial class Dashboard : CustomContentPage
 		// no pull.
 		tappable_Refresh.SetBinding(Button.CommandProperty, "PullToRefreshCommand");
 
+		var b_add = new Button { Text = "+" };
+		b_add.SetBinding(Button.CommandProperty, "AddPortfolioCommand");
+
 		var topbar = new StackLayout
 		{
 			Orientation = StackOrientation.Horizontal,
 			HorizontalOptions = LayoutOptions.End,
-			Children = { b_settings, bell, tappable_Refresh }
+			Children = { b_add, b_settings, bell, tappable_Refresh }
 		};
 
 #endregion
@@ -137,7 +140,7 @@ public partial class Dashboard : CustomContentPage
 		};
 		chart.SetBinding(IsVisibleProperty, "ShowChart.Value");
 
-		var series = new LineSeries();
+		var series = new LineSeries { XBindingPath = "Date", YBindingPath = "Value" };
 		// The path goes through HistoricalData twice: the outer object holds a reactive property
 		// of the same name that carries the points.
 		series.SetBinding(ChartSeries.ItemsSourceProperty, "HistoricalData.HistoricalData.Value");
@@ -155,7 +158,7 @@ public partial class Dashboard : CustomContentPage
 
         #region Portfolio Tiles
 
-		ListView = new SfListView();
+		ListView = new SfListView { DragStartMode = DragStartMode.OnHold };
 		ListView.SetBinding(SfListView.ItemsSourceProperty, "Portfolios");
 		ListView.SetBinding(SfListView.TapCommandProperty, "PortfolioTapCommand");
 
