@@ -6,6 +6,7 @@ using Acr.UserDialogs;
 using Headless;
 using Prism.Ioc;
 using Rg.Plugins.Popup.Services;
+using Syncfusion.SfChart.XForms;
 using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.SfNumericTextBox.XForms;
 using ValtaVik.Database.Portfolio;
@@ -139,6 +140,8 @@ namespace ValtaVik.Tests
             var house = await TestData.ManualAssetAsync(portfolio, "House", 250000);
             var portfolioPage = await app.OpenPortfolioAsync(0);
             var page = await EditAsync(app, portfolioPage, "House");
+            // A manual asset in the portfolio's currency: no price chart, one valuation chart.
+            await TestApp.Until(() => Shown<SfChart>(page).Single().Series.Single().ItemsSource?.Cast<object>().Any() == true);
 
             await TestApp.OnMain(() =>
             {
@@ -264,6 +267,13 @@ namespace ValtaVik.Tests
             await TestApp.Until(() => Rows(page).Count == 3);
             Assert.Equal(1000, (await house.GetAllValuationsAsync()).Single(x => x.Date == earlier).Quantity);
 
+            // Tapping a row opens it in the popup to edit.
+            await TestApp.OnMain(() => page.Descendants().OfType<SfDataGrid>().Single().SendRowTapped(Rows(page).Single(x => ((ValuationModel)x.BindingContext).Date == earlier).BindingContext));
+            var edit = await TestApp.OnMain(() => PopupNavigation.Instance.PopupStack.OfType<CreateNewValuationPopupPage>().Single());
+            await TestApp.OnMain(() => edit.Descendants().OfType<SfNumericTextBox>().Single().EnterText("2000"));
+            await Tap(edit, "Save");
+            await UntilStored(async () => (await house.GetAllValuationsAsync()).Single(x => x.Date == earlier).Quantity == 2000);
+
             dialogs.ConfirmAnswer = true;
             await TestApp.OnMain(() => Tap(Rows(page).Single(x => x.BindingContext is ValuationModel v && v.Date == earlier)));
             await TestApp.Until(() => Rows(page).Count == 2);
@@ -274,6 +284,13 @@ namespace ValtaVik.Tests
             await TestApp.OnMain(() => Tap(Rows(page)[0]));
             Assert.Equal("You can't delete the last entry", dialogs.Messages.Single());
             Assert.Single(await house.GetAllValuationsAsync());
+
+            // A new entry is for today by default, and sets the asset's amount.
+            await Tap(page, "Create new");
+            var today = await TestApp.OnMain(() => PopupNavigation.Instance.PopupStack.OfType<CreateNewValuationPopupPage>().Single());
+            await TestApp.OnMain(() => today.Descendants().OfType<SfNumericTextBox>().Single().EnterText("260000"));
+            await Tap(today, "Save");
+            await TestApp.Until(() => house.Quantity.Value == 260000);
         }
 
         /// <summary>The delete icons of the historical valuations grid, one per row.</summary>

@@ -42,7 +42,7 @@ namespace ValtaVik.ViewModels.Popups
 
             if (valuation == null)
             {
-                Date.Value = DateTime.Now;
+                Date.Value = DateTime.Today;
             }
             else
             {
