@@ -141,7 +141,7 @@ namespace ValtaVik.Tests
             var portfolioPage = await app.OpenPortfolioAsync(0);
             var page = await EditAsync(app, portfolioPage, "House");
             // A manual asset in the portfolio's currency: no price chart, one valuation chart.
-            await TestApp.Until(() => Shown<SfChart>(page).Single().Series.Single().ItemsSource?.Cast<object>().Any() == true);
+            await TestApp.Until(() => Shown<SfChart>(page).Single().Series.Single().GetPoints().Any());
 
             await TestApp.OnMain(() =>
             {
