@@ -101,6 +101,43 @@ namespace ValtaVik.Tests
         }
 
         [Fact]
+        public async Task TwoMessagesSentOneAfterTheOtherAreBothInTheHistoryAfterARestart()
+        {
+            var app = await TestApp.StartAsync(homeCurrency: "EUR");
+            async Task<SfChat> OpenChatAsync()
+            {
+                var dashboard = await app.DashboardAsync();
+                await TestApp.OnMain(() => dashboard.View.Descendants().OfType<ImageButton>().Single(x => x.Command == dashboard.OpenAnnouncementsAndSupportCommand).SendClicked());
+                var page = await app.WaitForPageAsync<AnnouncementsAndSupport>();
+                var chat = await TestApp.OnMain(() =>
+                {
+                    page.Descendants().OfType<SfTabView>().Single().SendTabTapped(1);
+                    return page.Descendants().OfType<SfChat>().Single();
+                });
+                await TestApp.Until(() => chat.MessageList.Descendants().OfType<Label>().Any(x => x.Text == Welcome));
+                return chat;
+            }
+
+            // The second is sent once the first comes back stored, before its upload is done, so the
+            // second upload carries the first again; three messages come back in all.
+            var chat = await OpenChatAsync();
+            var echoed = 0;
+            using (app.App.Container.Resolve<IMessageService>().NewMessages.Subscribe(x =>
+            {
+                if (echoed++ == 0)
+                    chat.SendMessage("Second question");
+            }))
+            {
+                await TestApp.OnMain(() => chat.SendMessage("First question"));
+                await TestApp.Until(() => echoed == 3);
+            }
+
+            app = await app.RestartAsync();
+            chat = await OpenChatAsync();
+            Assert.Contains("Second question", await Texts(chat.MessageList));
+        }
+
+        [Fact]
         public async Task HelpOpensItsLinksShowsTheChatAndRunsDiagnostics()
         {
             var app = await TestApp.StartAsync(homeCurrency: "EUR");
@@ -120,7 +157,7 @@ namespace ValtaVik.Tests
             var chat = await TestApp.OnMain(() => page.Descendants().OfType<SfChat>().Single());
             await TestApp.Until(() => chat.MessageList.Descendants().OfType<Label>().Any(x => x.Text == Welcome));
 
-            // Diagnostics: the log file goes to Slack, and the last 15 days' market prices are cleared.
+            // Diagnostics: the log file goes to Slack, and the market prices are cleared, old ones too.
             HeadlessPlatform.AlertAnswer = true;
             await TestApp.OnMain(() => tabView.SendTabTapped(2));
             var buttons = await TestApp.OnMain(() => page.Descendants().OfType<Button>().Where(x => x.IsVisible).ToList());
@@ -129,7 +166,7 @@ namespace ValtaVik.Tests
             await TestApp.Until(() => StandInServer.Received.SlackFiles.Any(x => x.FileName == logFile && x.Channels == "logs"));
 
             var prices = app.App.Container.Resolve<IPriceDatabase>();
-            var (from, to) = (DateTime.Today.AddDays(-5), DateTime.Today.AddDays(-1));
+            var (from, to) = (DateTime.Today.AddDays(-30), DateTime.Today.AddDays(-1));
             await app.App.Container.Resolve<IMarketDataService>().GetPrices("NASDAQ:AAPL", from, to);
             await Eventually(async () => (await prices.GetPrices("NASDAQ:AAPL", from, to)).Count > 0);
             await TestApp.OnMain(() => buttons.Single(x => x.Text == "Clear market price cache").SendClicked());
@@ -137,7 +174,7 @@ namespace ValtaVik.Tests
         }
 
         [Fact]
-        public async Task DebugShowsStatsClearsPortfoliosLogsAnErrorAndLogsOut()
+        public async Task DebugShowsStatsClearsPortfoliosLogsAnErrorLogsOutCrashesAndClearsSettings()
         {
             var app = await TestApp.StartAsync(homeCurrency: "EUR");
             var repository = app.App.Container.Resolve<IPortfolioRepository>();
@@ -179,6 +216,14 @@ namespace ValtaVik.Tests
             await Tap("Logout");
             await TestApp.Until(() => settings.SubscriptionInfo == null);
             Assert.False(app.App.Container.Resolve<IStoreService>().IsPremiumSubscription.Value);
+
+            // The crash leaves the tap unhandled, as it would leave the phone's main thread.
+            await Assert.ThrowsAsync<Exception>(() => Tap("App Crash"));
+
+            // Cleared settings stay cleared when the app closes: started again, it asks for the home currency.
+            await Tap("Clear settings");
+            await TestApp.OnMain(() => app.App.SendSleep());
+            await (await app.RestartAsync()).WaitForPageAsync<FirstTimeLaunch>();
         }
 
         [Fact]

@@ -88,7 +88,8 @@ namespace ValtaVik.Models
         {
             lock (_myLock)
             {
-                // Skips the saves triggered during construction before Load has completed.
+                // Skips the saves triggered during construction before Load has completed, and
+                // every save after DeleteSettings.
                 if (!_isLoaded)
                     return;
 
@@ -126,8 +127,8 @@ namespace ValtaVik.Models
         }
 
         /// <summary>
-        /// Removes only the file; in-memory values stay as they are, and any later Save writes them
-        /// back.
+        /// Removes the file; in-memory values stay as they are, but no later Save of this run writes
+        /// them back.
         /// </summary>
         public void DeleteSettings()
         {
@@ -135,6 +136,7 @@ namespace ValtaVik.Models
             {
                 if (File.Exists(SettingsFilePath))
                     File.Delete(SettingsFilePath);
+                _isLoaded = false;
             }
         }
 

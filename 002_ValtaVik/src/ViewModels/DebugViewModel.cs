@@ -121,6 +121,7 @@ namespace ValtaVik.ViewModels
         
         void Crash()
         {
+            throw new Exception("crash");
         }
 
         async void SendLog()

@@ -149,8 +149,8 @@ namespace ValtaVik.Database.Application
         }
 
         /// <summary>
-        /// Stops at the first failed insert, such as a duplicate Id, so later messages in the list
-        /// are not saved and earlier ones stay saved.
+        /// A failed insert, such as a duplicate Id, is logged and skipped; the other messages in
+        /// the list are still saved.
         /// </summary>
         public async Task CreateMessages(IReadOnlyList<Message> messages)
         {
@@ -163,7 +163,6 @@ namespace ValtaVik.Database.Application
                 catch(Exception ex)
                 {
                     Log.Error("Failed to create db message", ex);
-                    return;
                 }
             }
         }

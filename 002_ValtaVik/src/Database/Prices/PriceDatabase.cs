@@ -50,9 +50,7 @@ namespace ValtaVik.Database.Prices
 
         public async Task ClearAllPrices()
         {
-            // Only points dated within the last 15 days are removed, and older rows stay in place.
-            var someDaysOld = DateTime.Now.AddDays(-15);
-            await _database.Table<PricePoint>().Where(x => x.Date > someDaysOld).DeleteAsync();
+            await _database.DeleteAllAsync<PricePoint>();
         }
 
         /// <summary>
