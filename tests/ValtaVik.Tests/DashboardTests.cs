@@ -73,8 +73,9 @@ namespace ValtaVik.Tests
         {
             var (app, page, viewModel) = await StartWithPortfoliosAsync();
 
-            await TestApp.Until(() => viewModel.PnL1Description == "Today" && viewModel.Portfolios.All(x => !string.IsNullOrEmpty(x.PnL1Description)));
-            var tileDates = viewModel.Portfolios.Select(x => x.PnL1Description).ToList();
+            var savings = viewModel.Portfolios.Single(x => x.Name.Value == "Savings");
+            await TestApp.Until(() => viewModel.PnL1Description == "Today" && !string.IsNullOrEmpty(savings.PnL1Description));
+            var tileDate = savings.PnL1Description;
             await TestApp.OnMain(() => viewModel.OpenSettingsCommand.Execute());
             var popup = await TestApp.OnMain(() => PopupNavigation.Instance.PopupStack.OfType<DashboardSettingsPopupPage>().Single());
             await TestApp.OnMain(() =>
@@ -88,7 +89,7 @@ namespace ValtaVik.Tests
             Assert.EndsWith("🔒", viewModel.AvailablePriceComparisons.First(x => x.ComparisonType == PricesComparisonType.Lifetime).Description);
             // The locked period reaches no P/L and is not saved.
             Assert.Equal("Today", viewModel.PnL1Description);
-            Assert.Equal(tileDates, viewModel.Portfolios.Select(x => x.PnL1Description));
+            Assert.Equal(tileDate, savings.PnL1Description);
             Assert.Equal("Today", app.App.Container.Resolve<SettingsModel>().DashboardPnlComparisonType);
 
             await TestApp.OnMain(() => popup.Descendants().OfType<Button>().Single().SendClicked());

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Headless;
 using Prism.Ioc;
@@ -35,15 +36,24 @@ namespace ValtaVik.Tests
         public Page CurrentPage => PageNavigationService.Top(App.MainPage);
 
         /// <summary>
+        /// As on a phone, ReactiveProperty's UI scheduler is the main thread's. The first
+        /// ReactiveProperty made fixes it to the context of its thread, so it is made on the main
+        /// thread before any test runs, not on the test thread of one that writes a setting first.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void StartThePlatform()
+        {
+            HeadlessPlatform.Start();
+            HeadlessPlatform.InvokeAsync(UIDispatcherScheduler.Initialize).Wait();
+        }
+
+        /// <summary>
         /// Starts on a fresh data folder, or on the given one; a home currency given here is set as
         /// the first launch would have set it.
         /// </summary>
         public static async Task<TestApp> StartAsync(string dataFolder = null, string homeCurrency = null)
         {
             StandInServer.EnsureStarted();
-            HeadlessPlatform.Start();
-            // As on a phone, ReactiveProperty's UI scheduler is the main thread's, not the test thread's.
-            await HeadlessPlatform.InvokeAsync(UIDispatcherScheduler.Initialize);
             dataFolder ??= Directory.CreateTempSubdirectory("valtavik-").FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
             if (homeCurrency != null)
