@@ -7,14 +7,17 @@ using Reactive.Bindings;
 namespace ValtaVik.Utilities.Extensions.ReactiveProperty
 {
     /// <summary>
-    /// A read-only reactive property whose value and observers are guarded by one lock, so values
-    /// pushed from any thread reach every observer in the order they were set.
+    /// A read-only reactive property that is safe to feed from any thread: values reach every
+    /// observer in the order they were set. Observers are called under a delivery lock only, never
+    /// under the lock of the value, so an observer may read the Value of another such property
+    /// while that one is delivering (a deadlock when both were one lock).
     /// </summary>
     internal sealed class ThreadSafeReadOnlyReactiveProperty<T> : IReadOnlyReactiveProperty<T>, IObserverLinkedList<T>
     {
         private static readonly PropertyChangedEventArgs ValueChangedEventArgs = new PropertyChangedEventArgs(nameof(Value));
 
         private readonly object _lock = new object();
+        private readonly object _deliveryLock = new object();
         private readonly ReactivePropertyMode _mode;
         private readonly IScheduler _scheduler;
         private readonly IDisposable _sourceSubscription;
@@ -46,7 +49,7 @@ namespace ValtaVik.Utilities.Extensions.ReactiveProperty
 
         public IDisposable Subscribe(IObserver<T> observer)
         {
-            lock (_lock)
+            lock (_deliveryLock)
             {
                 if (_isDisposed)
                 {
@@ -55,18 +58,21 @@ namespace ValtaVik.Utilities.Extensions.ReactiveProperty
                 }
 
                 if (_mode.HasFlag(ReactivePropertyMode.RaiseLatestValueOnSubscribe))
-                    observer.OnNext(_value);
+                    observer.OnNext(Value);
 
                 var node = new ObserverNode<T>(this, observer);
-                if (_first == null)
+                lock (_lock)
                 {
-                    _first = _last = node;
-                }
-                else
-                {
-                    _last.Next = node;
-                    node.Previous = _last;
-                    _last = node;
+                    if (_first == null)
+                    {
+                        _first = _last = node;
+                    }
+                    else
+                    {
+                        _last.Next = node;
+                        node.Previous = _last;
+                        _last = node;
+                    }
                 }
 
                 return node;
@@ -105,16 +111,23 @@ namespace ValtaVik.Utilities.Extensions.ReactiveProperty
 
         private void OnSourceValue(T value)
         {
-            lock (_lock)
+            lock (_deliveryLock)
             {
-                if (_isDisposed)
-                    return;
+                var observers = new List<ObserverNode<T>>();
+                lock (_lock)
+                {
+                    if (_isDisposed)
+                        return;
 
-                if (_mode.HasFlag(ReactivePropertyMode.DistinctUntilChanged) && EqualityComparer<T>.Default.Equals(_value, value))
-                    return;
+                    if (_mode.HasFlag(ReactivePropertyMode.DistinctUntilChanged) && EqualityComparer<T>.Default.Equals(_value, value))
+                        return;
 
-                _value = value;
-                for (var node = _first; node != null; node = node.Next)
+                    _value = value;
+                    for (var node = _first; node != null; node = node.Next)
+                        observers.Add(node);
+                }
+
+                foreach (var node in observers)
                     node.OnNext(value);
             }
 
