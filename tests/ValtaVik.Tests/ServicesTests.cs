@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Prism.Ioc;
@@ -53,6 +54,18 @@ namespace ValtaVik.Tests
 
             Assert.Equal(new[] { 243.15, 243.15, 240.62 }, prices.Select(x => x.Price));
             Assert.Equal(new DateTime(2025, 1, 8), prices[1].PriceDate);
+
+            // A device calendar other than the Gregorian one still asks for the same days.
+            var deviceCulture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                Assert.Single(await marketData.GetPrices("NASDAQ:MSFT", new DateTime(2025, 1, 13), new DateTime(2025, 1, 13)));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = deviceCulture;
+            }
         }
 
         [Fact]

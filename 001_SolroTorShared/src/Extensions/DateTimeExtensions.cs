@@ -64,11 +64,12 @@ namespace SolroTor.Shared.Extensions
             return DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
         }
         /// <summary>
-        /// Wire format "yyyy-MM-dd", shared by request dates and historical prices.
+        /// Wire format "yyyy-MM-dd", shared by request dates and historical prices; written with
+        /// en-US culture, as it is parsed, so the device calendar does not change the year.
         /// </summary>
         public static string ToCommonDateString(this DateTime date)
         {
-            return date.ToString(InteropDateFormat);
+            return date.ToString(InteropDateFormat, culture);
         }
         /// <summary>
         /// Parsed with en-US culture so the result does not depend on the device culture; a wrong
