@@ -89,8 +89,21 @@ namespace ValtaVik.Tests
             var dashboard = await app.DashboardAsync();
             await TestApp.Until(() => dashboard.Portfolios.Select(x => x.Name.Value).OrderBy(x => x).SequenceEqual(new[] { "Savings", "Stocks" }));
 
-            // Help shows the help popup.
+            // Two snapshots within one second share a file: the second, of less data, replaces the first whole.
             page = await OpenBackupsAsync(app);
+            viewModel = (BackupsViewModel)page.BindingContext;
+            var create = await TestApp.OnMain(() => page.Descendants().OfType<SfButton>().Single(x => x.Text == "Create snapshot"));
+            await TestApp.Until(() => DateTime.UtcNow.Millisecond < 100);
+            await TestApp.OnMain(() => create.SendClicked());
+            await TestApp.Until(() => viewModel.Backups.Count == 2 && !viewModel.IsBusy.Value);
+            await TestApp.OnMainAsync(() => repository.GetPortfolios().Single(x => x.Name.Value == "Stocks").Delete());
+            await TestApp.OnMain(() => create.SendClicked());
+            await TestApp.Until(() => viewModel.Backups.Count == 3 && !viewModel.IsBusy.Value);
+            await app.GoBackAsync();
+            page = await OpenBackupsAsync(app);
+            Assert.Equal("1 portfolios, 1 assets", ((BackupsViewModel)page.BindingContext).Backups.First().Summary);
+
+            // Help shows the help popup.
             await TestApp.OnMain(() => page.Descendants().OfType<SfButton>().Single(x => x.Text == "Help").SendClicked());
             var popup = page.FindByName<SfPopupLayout>("popUp");
             Assert.True(popup.IsOpen);

@@ -176,9 +176,11 @@ namespace ValtaVik.Tests
         {
             var app = await TestApp.StartAsync(homeCurrency: "EUR");
             var repository = app.App.Container.Resolve<IPortfolioRepository>();
-            await TestData.PortfolioAsync(app, "Savings", "EUR");
+            await TestData.ManualAssetAsync(await TestData.PortfolioAsync(app, "Savings", "EUR"), "House", 1000);
             var dashboard = await app.DashboardAsync();
-            await TestApp.Until(() => dashboard.Portfolios.Count == 1);
+            await TestApp.Until(() => dashboard.Portfolios.Count == 1 && dashboard.TotalValuationText.Value == "€1,000");
+            await TestData.PortfolioAsync(app, "Yen", "JPY");
+            await TestApp.Until(() => dashboard.Portfolios.Count == 2);
             await app.App.Container.Resolve<IMarketDataService>().GetPrices("NASDAQ:AAPL", new DateTime(2025, 1, 8), new DateTime(2025, 1, 10));
             await Eventually(async () => await app.App.Container.Resolve<IPriceDatabase>().GetStats() != "");
 
@@ -205,6 +207,9 @@ namespace ValtaVik.Tests
             await Tap("Clear all portfolios");
             await TestApp.Until(() => !repository.GetPortfolios().Any());
             await TestApp.Until(() => dashboard.Portfolios.Count == 0 && dashboard.ShowNoPortfoliosHelp.Value);
+            // The net worth drops to zero, and the valuation time the session reports stays a time.
+            await TestApp.Until(() => dashboard.TotalValuationText.Value == "€0");
+            Assert.InRange(app.App.Container.Resolve<ISettings>().LastValuationTime, 1, long.MaxValue);
 
             var logFile = app.App.Container.Resolve<ILogService>().LogFileName;
             await Tap("App center exception");

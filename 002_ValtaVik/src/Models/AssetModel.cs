@@ -263,13 +263,13 @@ namespace ValtaVik.Models
                 AssetId = dto.Id;
                 // isNew is taken before AssetId is overwritten; afterwards AssetId no longer shows
                 // whether the asset was new.
-                if (isNew) _sessionService.TrackEvent("Created new asset", AssetCategory);
                 
                 if (!success)
                 {
                     return false;
                 }
                 
+                if (isNew) _sessionService.TrackEvent("Created new asset", AssetCategory);
                 if(isNew)
                     _historicalData = new AssetHistoricalData(_marketDataService, _settings, this);
                 
@@ -370,11 +370,12 @@ namespace ValtaVik.Models
         public async Task<AssetModel> MoveToPortfolio(PortfolioModel portfolio)
         {
             // The copy is saved before this asset is deleted, so a failed delete leaves the asset
-            // in both portfolios.
+            // in both portfolios; a failed save of the copy keeps this asset and gives null.
             var newAsset = portfolio.CreateEmptyAsset();
             newAsset.Index.Value = portfolio.Assets.Value.Count; // Last one
             
-            await DeepCloneToOtherModelAndSave(newAsset);
+            if (!await DeepCloneToOtherModelAndSave(newAsset))
+                return null;
             
             await Delete();
             return newAsset;
@@ -384,7 +385,7 @@ namespace ValtaVik.Models
         /// ManualDesiredUpdateDays is not copied, and each record is re-created without its id so
         /// it gets new rows under the new asset.
         /// </summary>
-        private async Task DeepCloneToOtherModelAndSave(AssetModel model)
+        private async Task<bool> DeepCloneToOtherModelAndSave(AssetModel model)
         {
             model.Description.Value = Description.Value;
             model.Name.Value = Name.Value;
@@ -393,7 +394,8 @@ namespace ValtaVik.Models
             model.IsArchived.Value = IsArchived.Value;
             model.IsManual.Value = IsManual.Value;
             // Saved first so the copy has an AssetId before its records are attached.
-            await model.Save(false);
+            if (!await model.Save(false))
+                return false;
 
             var allValuations = (await GetAllValuationsAsync()).ToList();
             for (int i = 0; i < allValuations.Count; i++)
@@ -404,6 +406,7 @@ namespace ValtaVik.Models
                     Quantity = allValuations[i].Quantity,
                 }).Save();
             }
+            return true;
         }
         
         private static readonly ILog Log = new Log<AssetModel>();

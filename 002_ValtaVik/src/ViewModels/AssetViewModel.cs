@@ -69,10 +69,8 @@ namespace ValtaVik.ViewModels
 
             Asset.Name.Subscribe(x =>
                 RaisePropertyChanged(nameof(Name))).AddTo(_disposable);
-            // This subscription is not added to _disposable, so it keeps raising DisplayName after
-            // OnNavigatedFrom.
             Asset.DisplayName.Subscribe(x =>
-                RaisePropertyChanged(nameof(DisplayName)));
+                RaisePropertyChanged(nameof(DisplayName))).AddTo(_disposable);
             // The valuation text can be pushed from a non-UI thread, so the notification is
             // marshalled to the main thread before bindings read it.
             assetModel.ValuationInPortfolioCurrencyDisplayText.AsObservable().Subscribe(x =>

@@ -82,12 +82,22 @@ namespace ValtaVik.ViewModels
         {
             _sessionService.TrackEvent("Creating backup");
             IsBusy.Value = true;
-            Log.Info("User requesting backup creation", nameof(CreateBackup));
-            var backupIdentifier = await _backupService.CreateBackup();
-            // Inserted at index 0 so the newest backup appears at the top of the list.
-            Backups.Insert(0, CreateBackupViewModel(backupIdentifier));
-            Log.Info($"Backup {backupIdentifier.CreationTimeUtc} created", nameof(CreateBackup));
-            IsBusy.Value = false;
+            try
+            {
+                Log.Info("User requesting backup creation", nameof(CreateBackup));
+                var backupIdentifier = await _backupService.CreateBackup();
+                // Inserted at index 0 so the newest backup appears at the top of the list.
+                Backups.Insert(0, CreateBackupViewModel(backupIdentifier));
+                Log.Info($"Backup {backupIdentifier.CreationTimeUtc} created", nameof(CreateBackup));
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Exception creating backup", ex, nameof(CreateBackup));
+            }
+            finally
+            {
+                IsBusy.Value = false;
+            }
         }
 
         private async void Help()
@@ -123,7 +133,7 @@ namespace ValtaVik.ViewModels
 
 				// The picked file is copied fully into memory because ImportBackup takes a byte
 				// array rather than a stream.
-				var stream = await result.OpenReadAsync();
+				using var stream = await result.OpenReadAsync();
 				using (var memStream = new MemoryStream())
 				{
 					stream.CopyTo(memStream);

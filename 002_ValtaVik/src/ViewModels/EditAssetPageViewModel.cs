@@ -210,8 +210,8 @@ namespace ValtaVik.ViewModels
 
         /// <summary>
         /// Points every bound property at the given portfolio and asset. It runs on first
-        /// navigation and again after a move. The subscriptions made here are not added to the
-        /// disposable set.
+        /// navigation and again after a move. The save and currency subscriptions made here are
+        /// released when the page is destroyed.
         /// </summary>
         private void UpdateForModel(PortfolioModel portfolioModel, AssetModel assetModel, bool fromNavigation)
         {
@@ -267,13 +267,15 @@ namespace ValtaVik.ViewModels
             // is recomputed whenever either one changes.
             _asset.Currency
                 .CombineLatest(_asset.Portfolio.Currency, (first, second) => first != second)
-                .Subscribe(x => AssetCurrencyDifferentThanPortfolioCurrency.Value = x);
+                .Subscribe(x => AssetCurrencyDifferentThanPortfolioCurrency.Value = x)
+                .AddTo(_compositeDisposable);
 
             // Skip(1) ignores the value replayed on subscription, so only real quantity edits
             // trigger an immediate save. Archive relies on this when it sets the quantity to 0.
             Quantity
                 .Skip(1)
-                .Subscribe(x => Save(false));
+                .Subscribe(x => Save(false))
+                .AddTo(_compositeDisposable);
 
             // Quantity times the last price, in the asset currency. For example, 3 × 10.00 gives
             // 30.00. Manual assets, and assets with no price yet, show an empty string.
@@ -384,6 +386,8 @@ namespace ValtaVik.ViewModels
             // A move returns a new asset model. The page rebinds to it rather than keep the old
             // one.
             AssetModel newAssetModel = await _asset.MoveToPortfolio(SelectedPortfolio.Value);
+            if (newAssetModel == null)
+                return;
             UpdateForModel(SelectedPortfolio.Value, newAssetModel, true);
             // Set again after rebinding, then the command state is refreshed so the now-current
             // portfolio cannot be chosen again.

@@ -59,7 +59,7 @@ namespace ValtaVik.ViewModels
             if (!SubmitCommand.CanExecute())
                 return;
 
-            _settings.Currency.Value = SelectedCurrency.Code;
+            _settings.Currency.Value = Currency.Value;
 
             // Short pause before navigating, giving the new setting time to take effect.
             await Task.Delay(200);

@@ -146,7 +146,13 @@ namespace ValtaVik.ViewModels
           {
             // Any failure, including from the market data service, shows an empty result list and
             // does not end the stream. An exception escaping here would fault the Task and stop
-            // later searches from being shown.
+            // later searches from being shown. As above, only the current search clears the
+            // marker; a stale one is ignored.
+            if (CurrentlySearchingAsset.Value != pair.text)
+            {
+              return null;
+            }
+            CurrentlySearchingAsset.Value = null;
             return new List<ServerAsset>();
           }
         })
@@ -424,8 +430,8 @@ namespace ValtaVik.ViewModels
     }
 
     /// <summary>
-    /// IsSaving is set first so CanCreate disables SaveCommand during the await. It is never reset
-    /// here, so the button stays disabled after a failed save too.
+    /// IsSaving is set first so CanCreate disables SaveCommand during the await. It is reset when
+    /// the save fails, so the user can try again.
     /// </summary>
     private async void Save(bool navigateAway)
     {
@@ -454,6 +460,10 @@ namespace ValtaVik.ViewModels
       if (await newAsset.Save(true) && navigateAway)
       {
         await _navigationService.GoBackAsync();
+      }
+      else
+      {
+        IsSaving.Value = false;
       }
     }
 

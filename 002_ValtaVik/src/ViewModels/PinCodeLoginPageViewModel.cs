@@ -126,6 +126,10 @@ namespace ValtaVik.ViewModels
         public override async void Initialize(INavigationParameters parameters)
         {
             base.Initialize(parameters);
+            // The length must be read from the stored PIN before any await, as navigation can mark
+            // the page ready meanwhile; if it were still zero, any input, even empty, would meet
+            // the length check and submit.
+            _pinCodeLength = _settingsModel.PinCode.Value.Length;
 
             // The true argument allows fallback, so a device offering only a passcode may still
             // count as available.
@@ -158,9 +162,6 @@ namespace ValtaVik.ViewModels
             }
 
             PinCode = string.Empty;
-            // The length must be read from the stored PIN; if it were still zero, any input, even
-            // empty, would meet the length check and submit.
-            _pinCodeLength = _settingsModel.PinCode.Value.Length;
         }
 
         /// <summary>

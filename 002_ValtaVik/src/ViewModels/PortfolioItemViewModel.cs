@@ -34,9 +34,9 @@ namespace ValtaVik.ViewModels
             
             // An empty valuation shows as an empty string rather than zero, so a portfolio still
             // loading reads blank.
-            ValuationDisplay = portfolioModel.ValuationSum.CombineLatest(portfolioModel.Currency, (val, currency) => val.HasValue ? Utilities.StaticData.Currencies.ToUserPresentationText(val.Value, currency) : "").ToReadOnlyReactiveProperty();
+            ValuationDisplay = portfolioModel.ValuationSum.CombineLatest(portfolioModel.Currency, (val, currency) => val.HasValue ? Utilities.StaticData.Currencies.ToUserPresentationText(val.Value, currency) : "").ToReadOnlyReactiveProperty().AddTo(_disposable);
 
-            Name = portfolioModel.Name.ToReadOnlyReactiveProperty();
+            Name = portfolioModel.Name.ToReadOnlyReactiveProperty().AddTo(_disposable);
 
             // Recomputes profit and loss whenever prices, the total or the chosen comparison
             // period changes; nothing runs until all three sources have produced a value. A

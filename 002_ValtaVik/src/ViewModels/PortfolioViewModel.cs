@@ -243,7 +243,8 @@ namespace ValtaVik.ViewModels
                         }
                         return x.Name;
                     })
-                    .ToReadOnlyReactiveProperty();
+                    .ToReadOnlyReactiveProperty()
+                    .AddTo(_disposable);
                 // Title is reassigned on each forward navigation, so these pushes make the binding
                 // pick up the current instance.
                 PortfolioModel.ValuationSum.Subscribe(x => RaisePropertyChanged(nameof(Title))).AddTo(_disposable);

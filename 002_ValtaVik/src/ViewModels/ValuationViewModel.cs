@@ -28,9 +28,9 @@ namespace ValtaVik.ViewModels
 
         public string ManualValuationText
         {
-            // Parsing below uses the current culture, while this getter formats with
-            // CurrentUICulture. When the two differ, the round trip can change the value.
-            get => Quantity.ToString(CultureInfo.CurrentUICulture);
+            // Formatted with the current culture, which the parsing below also uses, so the
+            // round trip keeps the value.
+            get => Quantity.ToString(CultureInfo.CurrentCulture);
             set
             {
                 // Text that does not parse leaves Quantity unchanged instead of clearing it.

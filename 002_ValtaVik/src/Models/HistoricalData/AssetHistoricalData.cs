@@ -60,8 +60,8 @@ namespace ValtaVik.Models.HistoricalData
                 {
                     // Each rebuild gets a new id. An older run that sees a newer id stops before
                     // it publishes.
-                    Interlocked.Increment(ref _updateId);
-                    Task.Run(() => Reset(_updateId));
+                    var updateId = Interlocked.Increment(ref _updateId);
+                    Task.Run(() => Reset(updateId));
                 });
         }
 
@@ -132,9 +132,9 @@ namespace ValtaVik.Models.HistoricalData
                 // last recorded quantity forward.
                 while (date <= endDate)
                 {
-                    // Moves to the next valuation only when its date equals the current day
-                    // exactly, so valuation dates must have no time part to match.
-                    if (valuationIndex + 1 < valuations.Count && valuations[valuationIndex + 1].Date == date)
+                    // Moves past every valuation whose date equals the current day exactly, so
+                    // valuation dates must have no time part to match.
+                    while (valuationIndex + 1 < valuations.Count && valuations[valuationIndex + 1].Date == date)
                     {
                         valuationIndex += 1;
                         quantity = valuations[valuationIndex].Quantity;
@@ -183,6 +183,8 @@ namespace ValtaVik.Models.HistoricalData
                 if (_asset.Currency.Value != _asset.Portfolio.Currency.Value)
                 {
                     var exchangeRates = await _marketDataService.GetExchangeRates(_asset.Currency.Value, _asset.Portfolio.Currency.Value, firstDate, endDate);
+                    if (updateId != _updateId)
+                        return;
                     var rateDict = exchangeRates.ToDictionary(x => x.Date);
 
                     var convertedValuations = new List<AssetValuation>(valuationsInAssetCurrency.Count);

@@ -56,10 +56,10 @@ namespace ValtaVik.Models.HistoricalData
                         }
 
                         // Packs the time, truncated to 100,000 seconds, together with
-                        // floor(log10|value|·1000), adding 90,000 for a negative value. For
-                        // example, a value of 12,345 adds 4091.
+                        // floor(log10|value|·1000), adding 90,000 for a negative value; zero adds
+                        // nothing. For example, a value of 12,345 adds 4091.
                         settings.LastValuationTime = (DateTime.UtcNow.ToUnixTime() / 100_000 * 100_000) +
-                                                     (long)Math.Floor(Math.Log10(Math.Abs(valuation.Value)) * 1000) +
+                                                     (valuation.Value == 0 ? 0 : (long)Math.Floor(Math.Log10(Math.Abs(valuation.Value)) * 1000)) +
                                                      (valuation.Value < 0 ? 90_000 : 0);
 
                         return new ValuationDetails(valuation.Value, currency, time);
@@ -202,6 +202,7 @@ namespace ValtaVik.Models.HistoricalData
                 case CollectionModificationType.Deleted:
                     UnsubscribeValuationChanges(modelModification.Model);
                     Refresh();
+                    RefreshValuation();
                     break;
             }
         }

@@ -28,9 +28,9 @@ namespace ValtaVik.Services.Backup
 			var backup = new Backup { CreationTimeUtc = System.DateTime.UtcNow, Portfolios = portfolios };
 
 			var backupSerializer = new XmlSerializer(typeof(Backup));
-			// OpenOrCreate does not truncate, so writing over a longer existing file would leave
-			// trailing bytes; CreateBackup always picks a new timestamped name.
-			using (var outputStream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write))
+			// Create truncates an existing file, so a backup made within the same second as the
+			// last one, and given its timestamped name, leaves no trailing bytes of it.
+			using (var outputStream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
 			using (var writer = XmlWriter.Create(outputStream))
 			{
 				backupSerializer.Serialize(writer, backup);

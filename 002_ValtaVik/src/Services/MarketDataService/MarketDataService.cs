@@ -120,7 +120,7 @@ namespace ValtaVik.Services.MarketDataService
             else
             {
                 url =
-                    $"{Config.PriceDbServerBaseUrl}assets/{assetSearchType.ToString().ToLower()}/{searchText}?appid={_sessionService.InstallationId}";
+                    $"{Config.PriceDbServerBaseUrl}assets/{assetSearchType.ToString().ToLower()}/{Uri.EscapeDataString(searchText)}?appid={_sessionService.InstallationId}";
             }
 
             if (keepCache && _assetSearchCache.TryGetValue(url, out var result))

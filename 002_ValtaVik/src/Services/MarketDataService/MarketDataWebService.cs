@@ -45,7 +45,8 @@ namespace ValtaVik.Services.MarketDataService
             _sessionService = sessionService;
             var url = Config.PriceDbServerBaseUrl + "marketdata/query";
             _httpClient = httpClientFactory.GetHttpClient<MarketDataRequest, MarketDataResponse>(url);
-            _assetRequestProcessingThread = new Thread(ProcessPriceRequestQueue);
+            // A background thread, so it does not keep the process alive when the app ends.
+            _assetRequestProcessingThread = new Thread(ProcessPriceRequestQueue) { IsBackground = true };
             _assetRequestProcessingThread.Start();
         }
 
@@ -232,7 +233,7 @@ namespace ValtaVik.Services.MarketDataService
                 // a result still count here.
                 _stats.AddSuccessfulRequest((int) stopwatch.ElapsedMilliseconds);
                 Log.Info(
-                    $"REMOTE CALL: Got {response.Results.Length} results in {stopwatch.ElapsedMilliseconds}ms for {assetsString}",
+                    $"REMOTE CALL: Got {response.Results?.Length} results in {stopwatch.ElapsedMilliseconds}ms for {assetsString}",
                     nameof(SendMarketDataRequest));
                 CompleteTasks(requests, response);
             }
@@ -345,11 +346,11 @@ namespace ValtaVik.Services.MarketDataService
                 {
                     if (deltaAssets.TryGetValue(request.AssetCode, out var range))
                     {
-                        // Widens the stored range to cover this request too. For example, 1st–5th
-                        // merged with 3rd–10th gives 1st–10th.
+                        // Widens the stored range to cover this request too, its end capped at
+                        // yesterday as well. For example, 1st–5th merged with 3rd–10th gives 1st–10th.
                         deltaAssets[request.AssetCode] =
                             new Tuple<DateTime, DateTime>(range.Item1.OrEarlier(request.From),
-                                range.Item2.OrLater(request.To));
+                                range.Item2.OrLater(request.To.NoLaterThanYesterday()));
                     }
                     else
                     {

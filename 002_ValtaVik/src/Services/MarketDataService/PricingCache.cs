@@ -38,8 +38,8 @@ namespace ValtaVik.Services.MarketDataService
         private static readonly ILog Log = new Log<PricingCache>();
 
         /// <summary>
-        /// GetPricePointsFromDb blocks on this event. It is set only when Initialize completes
-        /// successfully.
+        /// GetPricePointsFromDb blocks on this event. It is set once Initialize ends, whether or
+        /// not the database load succeeded.
         /// </summary>
         private ManualResetEventSlim _initializedFromDatabase = new ManualResetEventSlim(false);
 
@@ -80,7 +80,7 @@ namespace ValtaVik.Services.MarketDataService
             {
                 _initializedFromDatabase.Set();
                 return UpdatePrice();
-            }, TaskContinuationOptions.OnlyOnRanToCompletion);
+            });
         }
 
         public IReadOnlyReactiveProperty<PricePoint> LatestPrice { get; }
@@ -263,10 +263,11 @@ namespace ValtaVik.Services.MarketDataService
                     rx(first);
                     if (tasks.Count > 1)
                     {
-                        // Only exists when both tasks were added. If it was the first to finish,
-                        // applying it again changes nothing.
-                        await tasks[1];
-                        rx(tasks[1]);
+                        // Only exists when both tasks were added: the one that did not finish
+                        // first is applied once it does.
+                        var second = first == tasks[0] ? tasks[1] : tasks[0];
+                        await second;
+                        rx(second);
                     }
                 }
 

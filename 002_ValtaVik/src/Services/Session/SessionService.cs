@@ -156,9 +156,8 @@ namespace ValtaVik.Services.Session
 
         public void OnSleep()
         {
-            // The timer is disposed on sleep and never recreated, so periodic sending stops after
-            // the first sleep.
-            _timer?.Dispose();
+            // The timer is paused on sleep and started again on wake.
+            _timer?.Change(Timeout.Infinite, Timeout.Infinite);
             _timeLastSleep = DateTime.UtcNow;
             // The result is not awaited, so the save below can run before the duration and
             // statistics are written into the pending entry.
@@ -171,6 +170,7 @@ namespace ValtaVik.Services.Session
 
         public void OnWake()
         {
+            _timer?.Change(TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(1));
             var timeSinceSleep = DateTime.UtcNow - _timeLastSleep;
             // A gap longer than 30 minutes starts a new session. A shorter gap continues the
             // current session and sends what is queued.
@@ -181,6 +181,8 @@ namespace ValtaVik.Services.Session
             }
             else
             {
+                // Time spent in the background is not counted as session time.
+                _lastCountTime = DateTime.UtcNow;
                 Task.Run(() => SendPendingSessions(false));
             }
         }

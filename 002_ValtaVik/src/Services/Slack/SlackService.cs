@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
@@ -35,8 +36,8 @@ namespace ValtaVik.Services.Slack
                 { "text", text }
             };
 
-            // A new HttpClient is made on every call and never disposed.
-            var http = new HttpClient();
+            // A new HttpClient is made on every call and disposed when it ends.
+            using var http = new HttpClient();
             var content = new FormUrlEncodedContent(postData);
 
             await http.PostAsync(SLACK_POST_URI, content);
@@ -44,37 +45,46 @@ namespace ValtaVik.Services.Slack
 
         /// <summary>
         /// The file is read into fileContent but the upload takes the path, so the file is read
-        /// twice and an unreadable file throws before any request.
+        /// twice and an unreadable file fails before any request. Any failure is logged and gives
+        /// false.
         /// </summary>
         public async Task<bool> UploadFilesToChannel(string channel, string filename, string filePath)
         {
-            var fileContent = File.ReadAllText(filePath);
-
-            var postData = new NameValueCollection()
+            try
             {
-                { "token", _token },
-                { "channels", channel },
-                { "filename", filename },
-            };
+                var fileContent = File.ReadAllText(filePath);
 
-            // Upload Document To Slack
-            var webClient = new WebClient();
-            // The token, channel and file name go in the query string; only the file itself goes
-            // in the multipart body.
-            webClient.QueryString = postData;
+                var postData = new NameValueCollection()
+                {
+                    { "token", _token },
+                    { "channels", channel },
+                    { "filename", filename },
+                };
 
-            var uri = new System.Uri(SLACK_UPLOAD_URI);
-            var uploadResult = await webClient.UploadFileTaskAsync(uri, filePath);
-            // If the reply does not deserialize to an object, slackResponse is null and the check
-            // below throws NullReferenceException.
-            var slackResponse = JsonConvert.DeserializeObject<SlackResponse>(Encoding.UTF8.GetString(uploadResult));
+                // Upload Document To Slack
+                using var webClient = new WebClient();
+                // The token, channel and file name go in the query string; only the file itself goes
+                // in the multipart body.
+                webClient.QueryString = postData;
+
+                var uri = new System.Uri(SLACK_UPLOAD_URI);
+                var uploadResult = await webClient.UploadFileTaskAsync(uri, filePath);
+                // If the reply does not deserialize to an object, slackResponse is null and the check
+                // below throws NullReferenceException, which the catch turns into false.
+                var slackResponse = JsonConvert.DeserializeObject<SlackResponse>(Encoding.UTF8.GetString(uploadResult));
             
-            if (!slackResponse.Success)
-                Log.Error("Failed to send logs to Slack: " + slackResponse.Error);
-            else
-                Log.Info("Uploaded logs to Slack");
+                if (!slackResponse.Success)
+                    Log.Error("Failed to send logs to Slack: " + slackResponse.Error);
+                else
+                    Log.Info("Uploaded logs to Slack");
 
-            return slackResponse.Success;
+                return slackResponse.Success;
+            }
+            catch (Exception e)
+            {
+                Log.Error("Failed to send logs to Slack", e);
+                return false;
+            }
         }
     }
 }

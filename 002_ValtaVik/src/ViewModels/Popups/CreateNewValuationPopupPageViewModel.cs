@@ -102,8 +102,8 @@ namespace ValtaVik.ViewModels.Popups
                 }
             }
 
-            // The check uses <=, so a date exactly equal to MinDate is rejected as well.
-            if (Date.Value <= MinDate.Value)
+            // A date exactly equal to MinDate, the earliest the picker allows, is accepted.
+            if (Date.Value < MinDate.Value)
             {
                 await UserDialogs.Instance.AlertAsync("You can't enter the date before 1st November 2020 year.");
 

@@ -54,25 +54,35 @@ namespace ValtaVik.ViewModels.Support
                 // The announcement is marked as read as soon as it is opened, before its text is
                 // shown.
                 await _announcementModel.MarkAsRead();
-
-                // A null property name notifies every binding at once, which refreshes both Title
-                // and Content.
-                RaisePropertyChanged(null);
             }
             catch (Exception exception)
             {
                 Log.Error(exception.Message, exception, nameof(OnNavigatedTo));
+            }
+            finally
+            {
+                // A null property name notifies every binding at once, which refreshes both Title
+                // and Content, even when marking as read failed.
+                RaisePropertyChanged(null);
             }
 
         }
 
         /// <summary>
         /// Deletes the announcement first, then goes back, so the previous page no longer finds it.
+        /// Being async void, a failure is logged here rather than escaping the handler.
         /// </summary>
         private async void Delete()
         {
-            await _announcementModel.Delete();
-            await NavigationService.GoBackAsync();
+            try
+            {
+                await _announcementModel.Delete();
+                await NavigationService.GoBackAsync();
+            }
+            catch (Exception exception)
+            {
+                Log.Error(exception.Message, exception, nameof(Delete));
+            }
         }
     }
 }

@@ -53,10 +53,10 @@ namespace ValtaVik.ViewModels.Support
                 Announcements.Clear();
                 // Keeps announcements with no MinVersion or a MinVersion at or below the app
                 // version, newest first. For example, "1.2" is shown on 1.10 because the
-                // comparison is numeric.
+                // comparison is numeric; one with a MinVersion that does not parse is left out.
                 foreach (var model in _announcementService
                     .GetAnnouncements()
-                    .Where(x => string.IsNullOrEmpty(x.MinVersion) || Version.Parse(x.MinVersion) <= Version.Parse(VersionTracking.CurrentVersion))
+                    .Where(x => string.IsNullOrEmpty(x.MinVersion) || (Version.TryParse(x.MinVersion, out var minVersion) && minVersion <= Version.Parse(VersionTracking.CurrentVersion)))
                     .OrderByDescending(x => x.Time)
                     .ToList())
                 {
