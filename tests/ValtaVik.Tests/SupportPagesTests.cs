@@ -117,7 +117,7 @@ namespace ValtaVik.Tests
             }
 
             // The second is sent once the first comes back stored, before its upload is done, so the
-            // second upload carries the first again; three messages come back in all.
+            // second upload carries the first again, which is not new; two messages come back.
             var chat = await OpenChatAsync();
             var echoed = 0;
             using (app.App.Container.Resolve<IMessageService>().NewMessages.Subscribe(x =>
@@ -127,7 +127,7 @@ namespace ValtaVik.Tests
             }))
             {
                 await TestApp.OnMain(() => chat.SendMessage("First question"));
-                await TestApp.Until(() => echoed == 3);
+                await TestApp.Until(() => echoed == 2);
             }
 
             app = await app.RestartAsync();

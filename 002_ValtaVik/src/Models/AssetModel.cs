@@ -345,7 +345,7 @@ namespace ValtaVik.Models
             {
                 var affectedRows = await _portfolioDatabase.DeleteAssetAsync(new Asset{Id = AssetId});
                 // Deleted is published before the records are removed. Failures of that removal
-                // are swallowed, yet the asset row is already gone.
+                // are logged, yet the asset row is already gone.
                 if (affectedRows > 0)
                 {
                     _eventAggregator.GetEvent<AssetModificationEvent>().Publish(
@@ -354,9 +354,9 @@ namespace ValtaVik.Models
                     return true;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // ignored
+                Log.Error("Failed to delete asset", e);
             }
 
             return false;

@@ -161,12 +161,27 @@ namespace ValtaVik.ViewModels
                 }
             }
 
+            // Navigation may have ended before these checks did, and OnNavigatedTo then started no
+            // prompt; it is started here instead.
+            if (IsDataInit)
+            {
+                if (IsFaceIdEnable)
+                {
+                    OnUseFaceIdCommandTapped();
+                }
+
+                if (IsTouchIdEnable)
+                {
+                    OnUseTouchIdCommandTapped();
+                }
+            }
+
             PinCode = string.Empty;
         }
 
         /// <summary>
-        /// Starts biometric login at once; this relies on Initialize having finished its async
-        /// checks first, otherwise no prompt shows.
+        /// Starts biometric login at once when Initialize has finished its async checks first;
+        /// otherwise Initialize starts it when they end.
         /// </summary>
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
