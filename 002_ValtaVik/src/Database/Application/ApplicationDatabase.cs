@@ -150,21 +150,24 @@ namespace ValtaVik.Database.Application
 
         /// <summary>
         /// A failed insert, such as a duplicate Id, is logged and skipped; the other messages in
-        /// the list are still saved.
+        /// the list are still saved. Gives the messages that were saved.
         /// </summary>
-        public async Task CreateMessages(IReadOnlyList<Message> messages)
+        public async Task<IEnumerable<Message>> CreateMessages(IReadOnlyList<Message> messages)
         {
+            var added = new List<Message>();
             foreach(var message in messages)
             {
                 try
                 {
                     await _database.InsertAsync(message);
+                    added.Add(message);
                 }
                 catch(Exception ex)
                 {
                     Log.Error("Failed to create db message", ex);
                 }
             }
+            return added;
         }
 
         public async Task MarkMessagesAsRead()

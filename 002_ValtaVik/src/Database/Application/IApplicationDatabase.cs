@@ -19,7 +19,7 @@ namespace ValtaVik.Database.Application
         Task DeleteAnnouncement(string id);
 
         Task<IReadOnlyList<Message>> GetMessages();
-        Task CreateMessages(IReadOnlyList<Message> messages);
+        Task<IEnumerable<Message>> CreateMessages(IReadOnlyList<Message> messages);
         /// <summary>
         /// Takes no id, so unlike MarkAnnouncementAsRead it cannot target a single message.
         /// </summary>

@@ -69,16 +69,15 @@ namespace ValtaVik.Services.Session
                 })
                 .ToList();
 
-            // Ids stored before this batch, so a message the server sends again is not new.
-            var storedIds = (await _database.GetMessages()).Select(x => x.Id).ToList();
-            await _database.CreateMessages(dbMessages);
+            // A message the server sends again is already stored, so its insert fails and it is not new.
+            var createdMessages = await _database.CreateMessages(dbMessages);
             
             // The unread count is re-read from the database instead of adding this batch, so
             // duplicates that were not inserted are not counted twice.
             _unreadMessages.Value = await _database.GetUnreadMessages();
 
             // Only the messages of the batch that were not stored before are pushed to subscribers.
-            foreach (var message in dbMessages.Where(x => !storedIds.Contains(x.Id)))
+            foreach (var message in createdMessages)
             {
                 _newMessages.OnNext(ToMessage(message));
             }
