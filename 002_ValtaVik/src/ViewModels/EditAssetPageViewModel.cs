@@ -31,6 +31,7 @@ namespace ValtaVik.ViewModels
         public static EditAssetPageViewModel Instance { get; }
 
         private readonly CompositeDisposable _compositeDisposable = new CompositeDisposable();
+        private CompositeDisposable _assetSubscriptions;
 
         /// <summary>
         /// Each chart property holds the asset's own read-only series, not a copy. Swapping the
@@ -179,6 +180,7 @@ namespace ValtaVik.ViewModels
         public void Destroy()
         {
             _compositeDisposable.Dispose();
+            _assetSubscriptions?.Dispose();
         }
 
         public void OnNavigatedFrom(INavigationParameters parameters)
@@ -211,10 +213,13 @@ namespace ValtaVik.ViewModels
         /// <summary>
         /// Points every bound property at the given portfolio and asset. It runs on first
         /// navigation and again after a move. The save and currency subscriptions made here are
-        /// released when the page is destroyed.
+        /// released on the next run and when the page is destroyed.
         /// </summary>
         private void UpdateForModel(PortfolioModel portfolioModel, AssetModel assetModel, bool fromNavigation)
         {
+            // Drops the subscriptions tied to the previous asset before building new ones.
+            _assetSubscriptions?.Dispose();
+            _assetSubscriptions = new CompositeDisposable();
             _portfolio = portfolioModel;
             _asset = assetModel;
             // Keeps the picker in step with the asset's own portfolio, which disables the move
@@ -268,14 +273,14 @@ namespace ValtaVik.ViewModels
             _asset.Currency
                 .CombineLatest(_asset.Portfolio.Currency, (first, second) => first != second)
                 .Subscribe(x => AssetCurrencyDifferentThanPortfolioCurrency.Value = x)
-                .AddTo(_compositeDisposable);
+                .AddTo(_assetSubscriptions);
 
             // Skip(1) ignores the value replayed on subscription, so only real quantity edits
             // trigger an immediate save. Archive relies on this when it sets the quantity to 0.
             Quantity
                 .Skip(1)
                 .Subscribe(x => Save(false))
-                .AddTo(_compositeDisposable);
+                .AddTo(_assetSubscriptions);
 
             // Quantity times the last price, in the asset currency. For example, 3 × 10.00 gives
             // 30.00. Manual assets, and assets with no price yet, show an empty string.
