@@ -23,8 +23,8 @@ namespace SolroTor.Shared.Extensions
         {
             // True for a value at exactly midnight or on any earlier day; only a non-midnight time
             // today is shown as a time.
-            var isToday = date - date.Date == TimeSpan.Zero || date.Date < DateTime.Today;
-            return isToday ? date.ToUserDate() : date.ToString("t");
+            var showDate = date - date.Date == TimeSpan.Zero || date.Date < DateTime.Today;
+            return showDate ? date.ToUserDate() : date.ToString("t");
         }
         public static string FirstToUserDateOrNever(this IEnumerable<DateTime> dates)
         {
