@@ -8,7 +8,7 @@ namespace ValtaVik.Utilities
         public const int PinCodeMinLenght = 4;
         
         /// <summary>
-        /// Presumably seconds.
+        /// Seconds a toast stays on screen.
         /// </summary>
         public const double ToastExistTime = 2.5;
     }

@@ -172,8 +172,8 @@ namespace ValtaVik.ViewModels
 
         private async void Edit()
         {
-            var categoryUrl = _navigationHelper.GetEditAssetUri(Asset);
-            await _navigationService.NavigateAsync(categoryUrl);
+            var editAssetUri = _navigationHelper.GetEditAssetUri(Asset);
+            await _navigationService.NavigateAsync(editAssetUri);
         }
 
         public void OnNavigatedFrom(INavigationParameters parameters)

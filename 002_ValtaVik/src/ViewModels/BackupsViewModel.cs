@@ -167,7 +167,7 @@ namespace ValtaVik.ViewModels
             // Compares by reference, not by value equality, so only the same BackupIdentifier
             // instance the list was built from is matched; an equal but distinct instance leaves
             // the row in place.
-            var existingBackupViewModel = Backups.FirstOrDefault(x => (object)x.BackupIdentifier == (object)backupIdentifier);
+            var existingBackupViewModel = Backups.FirstOrDefault(x => x.BackupIdentifier == backupIdentifier);
             if (existingBackupViewModel != null)
             {
                 Backups.Remove(existingBackupViewModel);

@@ -34,7 +34,7 @@ namespace ValtaVik.ViewModels
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using BaseViewModel = ViewModels.Base.BaseViewModel;
-    using PopupManager = Managers.Abstract.IPopupManager;
+    using Managers.Abstract;
 
     public class DashboardViewModel : BaseViewModel, INavigationAware
     {
@@ -50,7 +50,7 @@ namespace ValtaVik.ViewModels
         private readonly IStoreService _storeService;
         private readonly IRatingsService _ratingService;
         private readonly IAnnouncementService _announcementService;
-        private readonly PopupManager _popupManager;
+        private readonly IPopupManager _popupManager;
         private readonly ImageSource _mailOpenImageSource = ImageSource.FromFile("MailOpenToolbar.png");
         private readonly ImageSource _mailClosedImageSource = ImageSource.FromFile("MailClosedToolbar.png");
         private int _priceComparisonUpdateId = 0;
@@ -68,7 +68,7 @@ namespace ValtaVik.ViewModels
             IRatingsService ratingService,
             IAnnouncementService announcementService,
             IMessageService messageService,
-            PopupManager popupManager)
+            IPopupManager popupManager)
             : base(navitationService, navigationHelper, Log)
         {
             var stopwatch = Stopwatch.StartNew();
@@ -156,7 +156,7 @@ namespace ValtaVik.ViewModels
                 .ToReadOnlyReactiveProperty();
 
             // The closed-mail icon signals unread items, either announcements or messages.
-            MailIcon = _announcementService.UnreadAnnouncements.CombineLatest(messageService.UnreadMessages, (b1, b2) => b1 > 0 || b2 > 0)
+            MailIcon = _announcementService.UnreadAnnouncements.CombineLatest(messageService.UnreadMessages, (unreadAnnouncements, unreadMessages) => unreadAnnouncements > 0 || unreadMessages > 0)
                 .Select(x => x ? _mailClosedImageSource : _mailOpenImageSource).ToThreadSafeReadOnlyReactiveProperty();
 
             ClosePremiumNagCommand = new DelegateCommand(ClosePremiumNag);
@@ -255,8 +255,8 @@ namespace ValtaVik.ViewModels
                 var selected = portfolios.FirstOrDefault(x => x.SimpleName == actionResult);
                 if (selected == null) return;
 
-                var portfolioRoute = _navigationHelper.GetNewAssetUri(selected.PortfolioId);
-                await _navitationService.NavigateAsync(portfolioRoute);
+                var newAssetUri = _navigationHelper.GetNewAssetUri(selected.PortfolioId);
+                await _navitationService.NavigateAsync(newAssetUri);
             }
         }
 
@@ -418,9 +418,9 @@ namespace ValtaVik.ViewModels
                 _portfolioRepository.NetWorthHistoricalData.LatestValuation,
                 SelectedPriceComparison.Where(x => !x.IsLocked),
                 _settingsModel.Currency,
-                (historicalData, sum, comparison, currency) => new {
+                (historicalData, latestValuation, comparison, currency) => new {
                     HistoricalData = historicalData,
-                    Sum = sum?.Amount,
+                    Sum = latestValuation?.Amount,
                     Comparison = comparison.ComparisonType,
                     Currency = currency
                 })

@@ -106,9 +106,9 @@ namespace ValtaVik.ViewModels
         /// </summary>
         async void DeleteAllPortfolios()
         {
-            var allDataSaved = _portfolioRepository.GetPortfolios();
+            var portfolios = _portfolioRepository.GetPortfolios();
                 
-            foreach (var portfolio in allDataSaved)
+            foreach (var portfolio in portfolios)
             {
                 await portfolio.Delete();
             }

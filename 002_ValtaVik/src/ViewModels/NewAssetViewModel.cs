@@ -160,10 +160,10 @@ namespace ValtaVik.ViewModels
         .Subscribe(async x =>
         {
           // This await runs on the UI dispatcher, so AssetsFound is set on the UI thread.
-          var vm = await x;
-          if (vm != null)
+          var foundAssets = await x;
+          if (foundAssets != null)
           {
-            AssetsFound.Value = vm;
+            AssetsFound.Value = foundAssets;
           }
         });
 

@@ -36,7 +36,7 @@ namespace ValtaVik.ViewModels
 
         public static NewPortfolioViewModel Instance { get; }
 
-        public static NewPortfolioViewModel CreateEditPortfolioViewMode(PortfolioModel portfolio,
+        public static NewPortfolioViewModel CreateEditPortfolioViewModel(PortfolioModel portfolio,
             IPortfolioRepository portfolioRepository,
             Services.Session.ISessionService sessionService, INavigationService navigationService,
             NavigationHelper navigationHelper, ISettings settings,
@@ -208,7 +208,7 @@ namespace ValtaVik.ViewModels
         }
 
         /// <summary>
-        /// Only "new" mode is handled; edit instances are built through CreateEditPortfolioViewMode
+        /// Only "new" mode is handled; edit instances are built through CreateEditPortfolioViewModel
         /// instead.
         /// </summary>
         public void OnNavigatedTo(INavigationParameters parameters)

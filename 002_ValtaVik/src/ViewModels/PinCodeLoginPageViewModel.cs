@@ -9,6 +9,7 @@ using ValtaVik.Navigation;
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using Acr.UserDialogs;
+using ValtaVik.Utilities;
 
 namespace ValtaVik.ViewModels
 {
@@ -234,7 +235,7 @@ namespace ValtaVik.ViewModels
                 return;
             }
 
-            UserDialogs.Instance.Toast("Something went wrong. Please try again.", TimeSpan.FromSeconds(2.5));
+            UserDialogs.Instance.Toast("Something went wrong. Please try again.", TimeSpan.FromSeconds(AppConstants.ToastExistTime));
         }
 
         async void OnUseTouchIdCommandTapped()
@@ -254,7 +255,7 @@ namespace ValtaVik.ViewModels
                 return;
             }
 
-            UserDialogs.Instance.Toast("Something went wrong. Please try again.", TimeSpan.FromSeconds(2.5));
+            UserDialogs.Instance.Toast("Something went wrong. Please try again.", TimeSpan.FromSeconds(AppConstants.ToastExistTime));
         }
         
         static readonly ILog Log = new Log<PinCodeLoginPageViewModel>();

@@ -195,7 +195,7 @@ namespace ValtaVik.ViewModels
 
             if (PortfolioModel != null)
             {
-                EditPortfolioViewModel = NewPortfolioViewModel.CreateEditPortfolioViewMode(PortfolioModel, _portfolioRepository,
+                EditPortfolioViewModel = NewPortfolioViewModel.CreateEditPortfolioViewModel(PortfolioModel, _portfolioRepository,
                     _sessionService, _navigationService, _navigationHelper, _settingsModel, _backupService, _storeService, View);
 
                 PortfolioModel.Assets

@@ -37,7 +37,7 @@ namespace ValtaVik.Services.Rating
             {
                 // A null install time gives a null span, and the lifted comparison below is then
                 // false, so no prompt is ever offered.
-                var timeInstalled = settings.FirstInstallationTime == null? (TimeSpan?)null :  DateTime.UtcNow - settings.FirstInstallationTime;
+                var timeInstalled = settings.FirstInstallationTime == null? null :  DateTime.UtcNow - settings.FirstInstallationTime;
                 var minimumTimeInstalled = TimeSpan.FromDays(15);
 
                 if (timeInstalled > minimumTimeInstalled)

@@ -11,7 +11,7 @@ namespace ValtaVik.Services.Session
         /// <summary>
         /// Merges announcements from the server into the local store and updates the unread count.
         /// </summary>
-        Task ProcessAnnouncements(Announcement[] announcement);
+        Task ProcessAnnouncements(Announcement[] announcements);
 
         IReadOnlyList<AnnouncementModel> GetAnnouncements();
         AnnouncementModel GetAnnouncement(string id);

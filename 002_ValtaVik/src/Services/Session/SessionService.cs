@@ -159,8 +159,8 @@ namespace ValtaVik.Services.Session
             // The timer is paused on sleep and started again on wake.
             _timer?.Change(Timeout.Infinite, Timeout.Infinite);
             _timeLastSleep = DateTime.UtcNow;
-            // The result is not awaited, so the save below can run before the duration and
-            // statistics are written into the pending entry.
+            // Without the portfolio count the refresh has no await, so it has written the
+            // duration into the pending entry before the save below.
             RefreshCurrentSession(false);
 
             SavePendingSessions();
@@ -284,7 +284,7 @@ namespace ValtaVik.Services.Session
         }
 
         /// <summary>
-        /// A missing or unreadable file leaves the queues empty. DTD processing and external
+        /// A missing file or one that does not parse leaves the queues empty. DTD processing and external
         /// resolution are turned off while reading.
         /// </summary>
         private void LoadPendingSessions()
@@ -398,7 +398,7 @@ namespace ValtaVik.Services.Session
             }
         }
 
-        private async Task UpdatePortfolioData(SessionDetails _sessionDetails)
+        private async Task UpdatePortfolioData(SessionDetails sessionDetails)
         {
             var portfolios = await _portfolioDatabase.GetPortfoliosAsync();
             var portfolioCurrencies = new List<string>();
@@ -425,12 +425,12 @@ namespace ValtaVik.Services.Session
                 }
             }
 
-            _sessionDetails.PortfolioCount = portfolioCount;
-            _sessionDetails.ManualAssetCount = manualAssetCount;
-            _sessionDetails.CryptoCurrencyCount = cryptoAssetCount;
-            _sessionDetails.StockCount = stockAssetCount;
-            _sessionDetails.PortfolioCurrencies = portfolioCurrencies.JoinStrings(",");
-            _sessionDetails.HomeCurrency = _settingsModel.Currency.Value;
+            sessionDetails.PortfolioCount = portfolioCount;
+            sessionDetails.ManualAssetCount = manualAssetCount;
+            sessionDetails.CryptoCurrencyCount = cryptoAssetCount;
+            sessionDetails.StockCount = stockAssetCount;
+            sessionDetails.PortfolioCurrencies = portfolioCurrencies.JoinStrings(",");
+            sessionDetails.HomeCurrency = _settingsModel.Currency.Value;
         }
     }
 }

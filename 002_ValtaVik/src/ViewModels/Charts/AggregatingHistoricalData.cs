@@ -69,31 +69,31 @@ namespace ValtaVik.ViewModels.Charts
                 valuationsIndex < components.Count;
                 valuationsIndex++)
             {
-                var valuation = components[valuationsIndex];
+                var component = components[valuationsIndex];
                 var valuationCount = components[valuationsIndex].Valuations.Count;
                 for (int valuationIndex = 0;
                     valuationIndex < valuationCount;
                     valuationIndex++)
                 {
-                    var d = valuation.Valuations[valuationIndex].Date;
-                    if (valuationDictionary.TryGetValue(d, out var value))
+                    var date = component.Valuations[valuationIndex].Date;
+                    if (valuationDictionary.TryGetValue(date, out var value))
                     {
-                        value.AddAmount(valuation.Valuations[valuationIndex].Value);
+                        value.AddAmount(component.Valuations[valuationIndex].Value);
                     }
                     else
                     {
                         var valuationValue = new InProgressValuation();
-                        valuationValue.AddAmount(valuation.Valuations[valuationIndex].Value);
-                        valuationDictionary[d] = valuationValue;
+                        valuationValue.AddAmount(component.Valuations[valuationIndex].Value);
+                        valuationDictionary[date] = valuationValue;
                     }
 
                     // Only valuations dated today feed the allocation, one entry per matching
                     // holding valuation.
-                    if (d == DateTime.Now.Date)
+                    if (date == DateTime.Now.Date)
                     {
                         var allocationValue =
-                            new AssetAllocation(valuation.Name,
-                                valuation.Valuations[valuationIndex].Value);
+                            new AssetAllocation(component.Name,
+                                component.Valuations[valuationIndex].Value);
                         allocation.Add(allocationValue);
                     }
                 }

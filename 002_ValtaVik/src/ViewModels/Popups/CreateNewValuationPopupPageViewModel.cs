@@ -112,25 +112,24 @@ namespace ValtaVik.ViewModels.Popups
 
             if (isEdit)
             {
-                //delete old val
-                var deleteVal = _asset.CreateEmptyValuation();
+                var editedValuation = _asset.CreateEmptyValuation();
                 // The saved record reuses the edited valuation's Id, with the new date and
                 // quantity.
-                deleteVal.Id = _valuation.Id;
-                deleteVal.Date = Date.Value;
-                deleteVal.Quantity = Quantity.Value;
-                deleteVal.Action = ValuationActionEnum.Delete;
+                editedValuation.Id = _valuation.Id;
+                editedValuation.Date = Date.Value;
+                editedValuation.Quantity = Quantity.Value;
+                editedValuation.Action = ValuationActionEnum.Delete;
 
-                await deleteVal.Save();
+                await editedValuation.Save();
             }
             else
             {
-                var vm = _asset.CreateEmptyValuation();
-                vm.Date = Date.Value;
-                vm.Quantity = Quantity.Value;
-                vm.Action = ValuationActionEnum.Delete;
+                var newValuation = _asset.CreateEmptyValuation();
+                newValuation.Date = Date.Value;
+                newValuation.Quantity = Quantity.Value;
+                newValuation.Action = ValuationActionEnum.Delete;
 
-                await vm.Save();
+                await newValuation.Save();
             }
 
             // Set before the popup closes so the caller can read the result once it is dismissed.
