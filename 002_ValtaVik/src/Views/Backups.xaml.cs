@@ -18,10 +18,10 @@ namespace ValtaVik.Views
             InitializeComponent();
             // The view model receives this page through View whenever a binding context is set, so
             // it can call ShowHelp.
-            BindingContextChanged += Account_BindingContextChanged;
+            BindingContextChanged += Backups_BindingContextChanged;
         }
 
-        void Account_BindingContextChanged(object sender, EventArgs e)
+        void Backups_BindingContextChanged(object sender, EventArgs e)
         {
             // A null context is skipped; a non-BackupsViewModel context throws here.
             if (BindingContext != null)

@@ -31,7 +31,7 @@ namespace ValtaVik.Views
         public Dashboard() : base(UpdateBottomNavBar.Show)
         {
             InitializeComponent();
-            Resources["PlainPortfolioItemTemplate"] = CreateValuationItemTemplate();
+            Resources["PlainPortfolioItemTemplate"] = CreatePlainPortfolioItemTemplate();
             BuildContent();
 
             BindingContextChanged += OnBindingContextChanged;
@@ -53,7 +53,7 @@ namespace ValtaVik.Views
                 vm.View = this;
                 // DistinctUntilChanged skips repeated values, so the template is swapped only when
                 // the choice actually flips.
-                _subscription = ((IObservable<bool>) ViewModel.EnablePriceComparison).DistinctUntilChanged().Subscribe(SwitchPortfolioItemTemplate);
+                _subscription = ViewModel.EnablePriceComparison.DistinctUntilChanged().Subscribe(SwitchPortfolioItemTemplate);
             }
         }
 

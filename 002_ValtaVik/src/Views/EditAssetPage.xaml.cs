@@ -17,10 +17,10 @@ namespace ValtaVik.Views
 
             // Subscribed after InitializeComponent so the page is wired to whichever view model
             // Prism assigns later.
-            BindingContextChanged += Account_BindingContextChanged;
+            BindingContextChanged += EditAssetPage_BindingContextChanged;
         }
         
-        void Account_BindingContextChanged(object sender, System.EventArgs e)
+        void EditAssetPage_BindingContextChanged(object sender, System.EventArgs e)
         {
             // Runs on every binding-context change, including when it is cleared; a null context
             // is skipped so the view model is only told about the page when one is set.

@@ -18,9 +18,9 @@ namespace ValtaVik.Views
         {
             // Setting BindingContext below raises this event again; the type check keeps the
             // reassignment from repeating.
-            if (this.BindingContext is PortfolioViewModel editPortfolioViewModel)
+            if (this.BindingContext is PortfolioViewModel portfolioViewModel)
             {
-                this.BindingContext = editPortfolioViewModel.EditPortfolioViewModel;
+                this.BindingContext = portfolioViewModel.EditPortfolioViewModel;
             }
         }
     }

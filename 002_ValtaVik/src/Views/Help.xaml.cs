@@ -10,7 +10,7 @@ namespace ValtaVik.Views {
 	public partial class Help : CustomContentPage {
 		public Help () : base (UpdateBottomNavBar.Hide) {
 			InitializeComponent ();
-			BindingContextChanged += AnnouncementsAndSupport_BindingContextChanged;
+			BindingContextChanged += Help_BindingContextChanged;
 		}
 
 		HelpViewModel ViewModel => BindingContext as HelpViewModel;
@@ -19,7 +19,7 @@ namespace ValtaVik.Views {
 		/// Child panels get their own view-model parts since they don't inherit the page's context;
 		/// skipped while context is null.
 		/// </summary>
-		void AnnouncementsAndSupport_BindingContextChanged (object sender, EventArgs e) {
+		void Help_BindingContextChanged (object sender, EventArgs e) {
 			if (ViewModel is null) return;
 			SupportControl.BindingContext = ViewModel.SupportViewModel;
 			DiagnosticsControl.BindingContext = ViewModel.DebugViewModel;

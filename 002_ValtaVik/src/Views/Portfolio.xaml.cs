@@ -59,19 +59,19 @@ namespace ValtaVik.Views
 
         bool Filter(object obj)
         {
-            var @object = obj as AssetViewModel;
+            var asset = obj as AssetViewModel;
 
             // Rows that are not assets, or a page without a view model, are never shown.
-            if (@object == null || ViewModel == null)
+            if (asset == null || ViewModel == null)
             {
                 return false;
             }
 
             if (!ViewModel.IsDisplayingArchivedAssets.Value)
             {
-                return !@object.IsArchived;
+                return !asset.IsArchived;
             }
-            return @object.IsArchived;
+            return asset.IsArchived;
         }
 
         PortfolioViewModel ViewModel => (PortfolioViewModel)BindingContext;

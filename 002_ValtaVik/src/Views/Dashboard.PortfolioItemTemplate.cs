@@ -18,10 +18,10 @@ namespace ValtaVik.Views
     public partial class Dashboard : CustomContentPage
     {
         /// <summary>
-        /// Builds the card template for each holding in the list: a bordered frame around a
+        /// Builds the card template for each portfolio in the list: a bordered frame around a
         /// two-column grid, name on the left and valuation on the right.
         /// </summary>
-        private DataTemplate CreateValuationItemTemplate()
+        private DataTemplate CreatePlainPortfolioItemTemplate()
         {
             return new DataTemplate(() =>
             {

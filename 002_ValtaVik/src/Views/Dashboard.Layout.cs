@@ -32,26 +32,26 @@ public partial class Dashboard : CustomContentPage
 
 #region Buttons
 
-		var b_settings = new Button { Text = "Settings" };
-		b_settings.SetBinding(Button.CommandProperty, "OpenSettingsCommand");
+		var settingsButton = new Button { Text = "Settings" };
+		settingsButton.SetBinding(Button.CommandProperty, "OpenSettingsCommand");
 
 		var bell = new ImageButton();
 		bell.SetBinding(ImageButton.SourceProperty, "MailIcon.Value");
 		bell.SetBinding(ImageButton.CommandProperty, "OpenAnnouncementsAndSupportCommand");
 
-		var tappable_Refresh = new Button { Text = "Refresh" };
+		var refreshButton = new Button { Text = "Refresh" };
 		// This button runs the same command as the pull gesture, giving a refresh path that needs
 		// no pull.
-		tappable_Refresh.SetBinding(Button.CommandProperty, "PullToRefreshCommand");
+		refreshButton.SetBinding(Button.CommandProperty, "PullToRefreshCommand");
 
-		var b_add = new Button { Text = "+" };
-		b_add.SetBinding(Button.CommandProperty, "AddPortfolioCommand");
+		var addPortfolioButton = new Button { Text = "+" };
+		addPortfolioButton.SetBinding(Button.CommandProperty, "AddPortfolioCommand");
 
 		var topbar = new StackLayout
 		{
 			Orientation = StackOrientation.Horizontal,
 			HorizontalOptions = LayoutOptions.End,
-			Children = { b_add, b_settings, bell, tappable_Refresh }
+			Children = { addPortfolioButton, settingsButton, bell, refreshButton }
 		};
 
 #endregion
@@ -59,15 +59,15 @@ public partial class Dashboard : CustomContentPage
 		premiumNag = new SfBorder();
 		premiumNag.SetBinding(IsVisibleProperty, "ShowPremiumNag.Value");
 
-		var tappy_GoTo_Subscription_Page = new TapGestureRecognizer();
-		tappy_GoTo_Subscription_Page.SetBinding(TapGestureRecognizer.CommandProperty, "OpenSubscriptionPageCommand");
+		var openSubscriptionTap = new TapGestureRecognizer();
+		openSubscriptionTap.SetBinding(TapGestureRecognizer.CommandProperty, "OpenSubscriptionPageCommand");
 		var premiumNagText = new Label { Text = "Upgrade to premium" };
-		premiumNagText.GestureRecognizers.Add(tappy_GoTo_Subscription_Page);
+		premiumNagText.GestureRecognizers.Add(openSubscriptionTap);
 
-		var tappy_closeButton = new Button { Text = "Close" };
-		tappy_closeButton.SetBinding(Button.CommandProperty, "ClosePremiumNagCommand");
+		var closePremiumNagButton = new Button { Text = "Close" };
+		closePremiumNagButton.SetBinding(Button.CommandProperty, "ClosePremiumNagCommand");
 
-		premiumNag.Content = new StackLayout { Children = { premiumNagText, tappy_closeButton } };
+		premiumNag.Content = new StackLayout { Children = { premiumNagText, closePremiumNagButton } };
 
 		RatingContainer = new SfBorder();
 		RatingContainer.SetBinding(IsVisibleProperty, "ShowRatingControl.Value");
@@ -77,57 +77,57 @@ public partial class Dashboard : CustomContentPage
 		// which decides through CanSubmitRating when the submit button is enabled.
 		rating.SetBinding(SfRating.ValueProperty, "RatingValue.Value", BindingMode.TwoWay);
 
-		var button_RatingSubmit = new Button { Text = "Submit" };
-		button_RatingSubmit.SetBinding(IsEnabledProperty, "CanSubmitRating.Value");
-		button_RatingSubmit.SetBinding(Button.CommandProperty, "SubmitRatingCommand");
+		var submitRatingButton = new Button { Text = "Submit" };
+		submitRatingButton.SetBinding(IsEnabledProperty, "CanSubmitRating.Value");
+		submitRatingButton.SetBinding(Button.CommandProperty, "SubmitRatingCommand");
 
-		RatingContainer.Content = new StackLayout { Children = { rating, button_RatingSubmit } };
+		RatingContainer.Content = new StackLayout { Children = { rating, submitRatingButton } };
 
 		FeedbackContainer = new SfBorder();
 		FeedbackContainer.SetBinding(IsVisibleProperty, "ShowFeedbackForm.Value");
 
-		var feedbackTap_Close = new Button { Text = "Close" };
-		feedbackTap_Close.SetBinding(Button.CommandProperty, "CloseFeedbackFormCommand");
+		var closeFeedbackButton = new Button { Text = "Close" };
+		closeFeedbackButton.SetBinding(Button.CommandProperty, "CloseFeedbackFormCommand");
 
-		var editor_FeedbackDescription = new Editor { AutoSize = EditorAutoSizeOption.TextChanges };
+		var feedbackEditor = new Editor { AutoSize = EditorAutoSizeOption.TextChanges };
 		// The text is pushed to the view model on every change, so the submit command reads
 		// Feedback without a separate read step.
-		editor_FeedbackDescription.SetBinding(Editor.TextProperty, "Feedback.Value", BindingMode.TwoWay);
+		feedbackEditor.SetBinding(Editor.TextProperty, "Feedback.Value", BindingMode.TwoWay);
 
-		var feedbackTap_Submit = new Button { Text = "Submit" };
-		feedbackTap_Submit.SetBinding(Button.CommandProperty, "SubmitFeedbackFormCommand");
+		var submitFeedbackButton = new Button { Text = "Submit" };
+		submitFeedbackButton.SetBinding(Button.CommandProperty, "SubmitFeedbackFormCommand");
 
-		FeedbackContainer.Content = new StackLayout { Children = { feedbackTap_Close, editor_FeedbackDescription, feedbackTap_Submit } };
+		FeedbackContainer.Content = new StackLayout { Children = { closeFeedbackButton, feedbackEditor, submitFeedbackButton } };
 
-		var chk_PriceSource = new CheckBox();
+		var priceComparisonCheckBox = new CheckBox();
 		// The checkbox and the panel below bind to the same value, so ticking it shows the
 		// profit/loss panel at once.
-		chk_PriceSource.SetBinding(CheckBox.IsCheckedProperty, "EnablePriceComparison.Value", BindingMode.TwoWay);
+		priceComparisonCheckBox.SetBinding(CheckBox.IsCheckedProperty, "EnablePriceComparison.Value", BindingMode.TwoWay);
 
-		var pnl_NetWorthInformation = new StackLayout();
-		pnl_NetWorthInformation.SetBinding(IsVisibleProperty, "EnablePriceComparison.Value");
+		var profitLossPanel = new StackLayout();
+		profitLossPanel.SetBinding(IsVisibleProperty, "EnablePriceComparison.Value");
 
 		var profitLossColor = new ProfitLossColorConverter();
 
-		var label_PNL = new Label();
-		label_PNL.SetBinding(Label.TextProperty, "PnL1Display");
+		var pnlLabel = new Label();
+		pnlLabel.SetBinding(Label.TextProperty, "PnL1Display");
 		// The text and the color come from different properties (the display string and the raw
 		// PnL1Value), so both must stay in step on the view model.
-		label_PNL.SetBinding(Label.TextColorProperty, "PnL1Value", converter: profitLossColor);
+		pnlLabel.SetBinding(Label.TextColorProperty, "PnL1Value", converter: profitLossColor);
 
-		var label_PNL1 = new Label();
-		label_PNL1.SetBinding(Label.TextProperty, "PnL1DisplayPercent");
-		label_PNL1.SetBinding(Label.TextColorProperty, "PnL1Value", converter: profitLossColor);
+		var pnlPercentLabel = new Label();
+		pnlPercentLabel.SetBinding(Label.TextProperty, "PnL1DisplayPercent");
+		pnlPercentLabel.SetBinding(Label.TextColorProperty, "PnL1Value", converter: profitLossColor);
 
-		var label_PNL_Text = new Label();
-		label_PNL_Text.SetBinding(Label.TextProperty, "PnL1Description");
+		var pnlDescriptionLabel = new Label();
+		pnlDescriptionLabel.SetBinding(Label.TextProperty, "PnL1Description");
 
-		pnl_NetWorthInformation.Children.Add(label_PNL);
-		pnl_NetWorthInformation.Children.Add(label_PNL1);
-		pnl_NetWorthInformation.Children.Add(label_PNL_Text);
+		profitLossPanel.Children.Add(pnlLabel);
+		profitLossPanel.Children.Add(pnlPercentLabel);
+		profitLossPanel.Children.Add(pnlDescriptionLabel);
 
-		var label_NetWorthText = new Label();
-		label_NetWorthText.SetBinding(Label.TextProperty, "TotalValuationText.Value");
+		var netWorthLabel = new Label();
+		netWorthLabel.SetBinding(Label.TextProperty, "TotalValuationText.Value");
 
 		var subHeader = new Label();
 		subHeader.SetBinding(Label.TextProperty, "AsOfString.Value");
@@ -148,11 +148,11 @@ public partial class Dashboard : CustomContentPage
 
         #region Binding Commands
 
-		var bAddPortfolio = new Button { Text = "Add portfolio" };
-		bAddPortfolio.SetBinding(Button.CommandProperty, "AddPortfolioCommand");
+		var addPortfolioHelpButton = new Button { Text = "Add portfolio" };
+		addPortfolioHelpButton.SetBinding(Button.CommandProperty, "AddPortfolioCommand");
 		// Visibility follows ShowNoPortfoliosHelp, so the button appears only while the view model
 		// reports that the user has no portfolios.
-		bAddPortfolio.SetBinding(IsVisibleProperty, "ShowNoPortfoliosHelp.Value");
+		addPortfolioHelpButton.SetBinding(IsVisibleProperty, "ShowNoPortfoliosHelp.Value");
 
         #endregion
 
@@ -172,12 +172,12 @@ public partial class Dashboard : CustomContentPage
 				premiumNag,
 				RatingContainer,
 				FeedbackContainer,
-				label_NetWorthText,
+				netWorthLabel,
 				subHeader,
-				chk_PriceSource,
-				pnl_NetWorthInformation,
+				priceComparisonCheckBox,
+				profitLossPanel,
 				chart,
-				bAddPortfolio
+				addPortfolioHelpButton
 			}
 		};
 
