@@ -254,7 +254,7 @@ namespace ValtaVik.Models
         {
             try
             {
-                var dto = GetAssetModel();
+                var dto = ToDatabaseAsset();
                 // A negative row count means failure. The id is copied back into the model before
                 // the success check, so a new asset gets its database id even on a partial
                 // failure.
@@ -325,7 +325,7 @@ namespace ValtaVik.Models
         /// Maps the model to its database row. Index and ManualDesiredUpdateDays are included, so
         /// they must be set before saving.
         /// </summary>
-        private Asset GetAssetModel() =>  new Asset
+        private Asset ToDatabaseAsset() =>  new Asset
         {
             Name = Name.Value, 
             Description = Description.Value, 

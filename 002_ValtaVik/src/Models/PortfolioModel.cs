@@ -120,8 +120,8 @@ namespace ValtaVik.Models
             string currency,
             int index,
             bool hideFromTotal,
-            ShowNameOrTickers shwoNameOrTickers)
-            : this(portfolioDatabase, eventAggregator, portfolioRepository, marketDataService, settingsModel, sessionService, false, index, hideFromTotal, shwoNameOrTickers)
+            ShowNameOrTickers showNameOrTickers)
+            : this(portfolioDatabase, eventAggregator, portfolioRepository, marketDataService, settingsModel, sessionService, false, index, hideFromTotal, showNameOrTickers)
         {
             PortfolioId = portfolioId;
             Name.Value = name;
@@ -288,7 +288,7 @@ namespace ValtaVik.Models
                 case CollectionModificationType.Deleted:
                     // Assets are matched by AssetId rather than by reference.
                     _assets.Value = _assets.Value.Where(x => x.AssetId != assetModification.Model.AssetId).ToList();
-                    UnsubscribeValuationchanges(assetModification.Model);
+                    UnsubscribeValuationChanges(assetModification.Model);
 
                     RefreshValuation();
                     RefreshHistoricalData();
@@ -313,7 +313,7 @@ namespace ValtaVik.Models
             }));
         }
 
-        private void UnsubscribeValuationchanges(AssetModel asset)
+        private void UnsubscribeValuationChanges(AssetModel asset)
         {
             // TryGetValue leaves the entries in both dictionaries; only the subscriptions are
             // disposed.

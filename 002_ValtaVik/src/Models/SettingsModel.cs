@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using Reactive.Bindings;
@@ -113,7 +112,7 @@ namespace ValtaVik.Models
 
                 try
                 {
-                    using (var xmlTextWriter = new XmlTextWriter(SettingsFilePath, Encoding.UTF8))
+                    using (var xmlTextWriter = new XmlTextWriter(SettingsFilePath, SettingsFileEncoding))
                     {
                         var xmlSerializer = new XmlSerializer(typeof(SettingsDto));
                         xmlSerializer.Serialize(xmlTextWriter, settings);

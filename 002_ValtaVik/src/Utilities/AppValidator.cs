@@ -46,7 +46,7 @@ namespace ValtaVik.Utilities
         {
             // Only a lower bound is enforced; length counts characters, so non-digit input of four
             // or more passes.
-            if (pinCode.Length < 4)
+            if (pinCode.Length < AppConstants.PinCodeMinLenght)
             {
                 await UserDialogs.Instance.AlertAsync("Minimum PIN code length is 4 digits");
                 return false;

@@ -190,7 +190,7 @@ namespace ValtaVik.Database.Application
         /// <summary>
         /// Returns 0 both when nothing is unread and when the count query fails.
         /// </summary>
-        public async Task<int> GetUnreadMessages()
+        public async Task<int> GetUnreadMessageCount()
         {
             try
             {

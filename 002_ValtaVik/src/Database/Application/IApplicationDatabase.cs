@@ -27,6 +27,6 @@ namespace ValtaVik.Database.Application
         /// <summary>
         /// Returns a number, not the messages themselves.
         /// </summary>
-        Task<int> GetUnreadMessages();
+        Task<int> GetUnreadMessageCount();
     }
 }

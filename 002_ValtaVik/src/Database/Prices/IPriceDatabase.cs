@@ -10,7 +10,7 @@ namespace ValtaVik.Database.Prices
     /// </summary>
     public interface IPriceDatabase
     {
-        Task<List<PricePoint>> GetPrices(string asset, DateTime fromDate, DateTime toDate);
+        Task<List<PricePoint>> GetPrices(string assetCode, DateTime fromDate, DateTime toDate);
         /// <summary>
         /// The bool result reports whether the points were stored, so callers can tell a failed
         /// save from success.

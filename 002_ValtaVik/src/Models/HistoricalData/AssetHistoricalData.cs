@@ -55,7 +55,7 @@ namespace ValtaVik.Models.HistoricalData
                 _marketDataService.RefreshHistoricalValuations,
                 _asset.LastValuations,
                 _asset.Portfolio.Currency,
-                (a, b, c, historicalTick) => true)
+                (assetCurrency, historicalTick, valuations, portfolioCurrency) => true)
                 .Subscribe(x =>
                 {
                     // Each rebuild gets a new id. An older run that sees a newer id stops before
@@ -140,7 +140,7 @@ namespace ValtaVik.Models.HistoricalData
                         quantity = valuations[valuationIndex].Quantity;
                     }
 
-                    double? key = null;
+                    double? dayValue = null;
 
                     if (!isManualAsset)
                     {
@@ -148,21 +148,21 @@ namespace ValtaVik.Models.HistoricalData
                         // is a zero holding, which is still worth 0.
                         if (priceDictionary.TryGetValue(date, out var pricePoint))
                         {
-                            key = quantity * pricePoint.Price;
+                            dayValue = quantity * pricePoint.Price;
                         }
                         else if (quantity == 0)
                         {
-                            key = 0;
+                            dayValue = 0;
                         }
                     }
                     else
                     {
-                        key = quantity;
+                        dayValue = quantity;
                     }
 
-                    if (key.HasValue)
+                    if (dayValue.HasValue)
                     {
-                        valuationsInAssetCurrency.Add(new AssetValuation(date, key.Value));
+                        valuationsInAssetCurrency.Add(new AssetValuation(date, dayValue.Value));
                     }
 
                     date = date.AddDays(1);
@@ -193,9 +193,9 @@ namespace ValtaVik.Models.HistoricalData
                     {
                         // Days without an exchange rate are dropped. The converted series can
                         // therefore be shorter than the asset-currency one.
-                        if (rateDict.TryGetValue(valuationsInAssetCurrency[x].Date, out var valuation))
+                        if (rateDict.TryGetValue(valuationsInAssetCurrency[x].Date, out var rate))
                         {
-                            convertedValuations.Add(new AssetValuation(valuationsInAssetCurrency[x].Date, valuationsInAssetCurrency[x].Value * valuation.Price));
+                            convertedValuations.Add(new AssetValuation(valuationsInAssetCurrency[x].Date, valuationsInAssetCurrency[x].Value * rate.Price));
                         }
                     }
 

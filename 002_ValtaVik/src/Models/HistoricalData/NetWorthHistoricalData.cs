@@ -96,7 +96,7 @@ namespace ValtaVik.Models.HistoricalData
         /// </summary>
         private void RefreshValuation()
         {
-            var total = (double)0;
+            var total = 0d;
 
             foreach (var portfolioModel in _portfolioRepository.GetPortfolios())
             {
@@ -160,19 +160,19 @@ namespace ValtaVik.Models.HistoricalData
                         var exchangeRates = await _marketDataService.GetExchangeRates(portfolio.Currency.Value, _settings.Currency.Value,
                             portfolioValuation[0].Date, portfolioValuation[portfolioValuation.Count - 1].Date);
 
-                        var exchangeRatesList = new List<AssetValuation>();
+                        var convertedValuations = new List<AssetValuation>();
                         var dict = exchangeRates.ToDictionary(x => x.Date);
 
                         // Dates without a rate are dropped, as in the asset-level conversion.
                         for (var x = 0; x < portfolioValuation.Count; x++)
                         {
-                            if (dict.TryGetValue(portfolioValuation[x].Date, out var valuation))
+                            if (dict.TryGetValue(portfolioValuation[x].Date, out var rate))
                             {
-                                exchangeRatesList.Add(new AssetValuation(portfolioValuation[x].Date, valuation.Price * portfolioValuation[x].Value));
+                                convertedValuations.Add(new AssetValuation(portfolioValuation[x].Date, rate.Price * portfolioValuation[x].Value));
                             }
                         }
 
-                        var assetValuation = new AssetValuations(portfolio.Name.Value, exchangeRatesList);
+                        var assetValuation = new AssetValuations(portfolio.Name.Value, convertedValuations);
 
                         result.Add(assetValuation);
                     }

@@ -112,8 +112,8 @@ namespace ValtaVik.Services.Backup
                 IgnoreWhitespace = true,
                 CheckCharacters = false
 			};
-			using (var outputStream = new MemoryStream(content))
-			using (var reader = XmlReader.Create(outputStream, settings))
+			using (var inputStream = new MemoryStream(content))
+			using (var reader = XmlReader.Create(inputStream, settings))
 			{
 				var backup = (Backup)_xmlSerializer.Deserialize(reader);
 				// No path yet because the content has not been written to disk.

@@ -52,8 +52,7 @@ namespace ValtaVik.Services.Backup
 			var utcNow = DateTime.UtcNow;
 			var fileName = $"{utcNow:s}.xml";
 			var fullPath = Path.Combine(_backupDir, fileName);
-			var backup = await _dataPortabilityService.ExportToFile(fullPath);
-			return backup;
+			return await _dataPortabilityService.ExportToFile(fullPath);
 		}
 
 		public async Task RestoreBackup(BackupIdentifier backupIdentifier, bool merge)

@@ -14,13 +14,13 @@ namespace ValtaVik.Services.MarketDataService
     public class FixedPricingCache : IPricingCache
     {
         private readonly double _price;
-        private readonly ReactiveProperty<PricePoint> _dummy = new ReactiveProperty<PricePoint>();
+        private readonly ReactiveProperty<PricePoint> _latestPrice = new ReactiveProperty<PricePoint>();
 
         public FixedPricingCache(double price)
         {
             _price = price;
-            _dummy.Value = new PricePoint(price, DateTime.Today, DateTime.Today);
-            LatestPrice = new ReadOnlyReactiveProperty<PricePoint>(_dummy, _dummy.Value,
+            _latestPrice.Value = new PricePoint(price, DateTime.Today, DateTime.Today);
+            LatestPrice = new ReadOnlyReactiveProperty<PricePoint>(_latestPrice, _latestPrice.Value,
                 ReactivePropertyMode.RaiseLatestValueOnSubscribe);
         }
 
@@ -49,9 +49,9 @@ namespace ValtaVik.Services.MarketDataService
         /// </summary>
         public Task Refresh()
         {
-            if (_dummy.Value.Date < DateTime.Today)
+            if (_latestPrice.Value.Date < DateTime.Today)
             {
-                _dummy.Value = new PricePoint(_price, DateTime.Today, DateTime.Today);
+                _latestPrice.Value = new PricePoint(_price, DateTime.Today, DateTime.Today);
             }
 
             return Task.CompletedTask;

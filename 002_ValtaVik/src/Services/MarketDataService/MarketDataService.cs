@@ -18,6 +18,7 @@ using ValtaVik.Services.Session;
 using ValtaVik.Services.Store;
 using ValtaVik.Utilities.Extensions;
 using ValtaVik.Utilities.Extensions.ReactiveProperty;
+using ValtaVik.Utilities.StaticData;
 using Xamarin.Forms;
 using DateTimeExtensions = SolroTor.Shared.Extensions.DateTimeExtensions;
 
@@ -29,7 +30,7 @@ namespace ValtaVik.Services.MarketDataService
 
         private readonly ISessionService _sessionService;
         private readonly IPriceDatabase _priceDatabase;
-        private readonly IMarketDataWebService _webMarketDataWebService;
+        private readonly IMarketDataWebService _marketDataWebService;
         private readonly IStoreService _storeService;
 
         private readonly ConcurrentDictionary<string, IPricingCache> _priceCaches;
@@ -40,11 +41,11 @@ namespace ValtaVik.Services.MarketDataService
         public IReadOnlyReactiveProperty<object> RefreshHistoricalValuations { get; }
 
         public MarketDataService(ISessionService sessionService, IPriceDatabase priceDatabase,
-            IMarketDataWebService webMarketDataWebService, IStoreService storeService)
+            IMarketDataWebService marketDataWebService, IStoreService storeService)
         {
             _sessionService = sessionService;
             _priceDatabase = priceDatabase;
-            _webMarketDataWebService = webMarketDataWebService;
+            _marketDataWebService = marketDataWebService;
             _storeService = storeService;
 
             _priceCaches = new ConcurrentDictionary<string, IPricingCache>();
@@ -211,14 +212,12 @@ namespace ValtaVik.Services.MarketDataService
             {
                 if (CanDoLocalConversion(asset, out var rate))
                 {
-                    var pricingCache = new FixedPricingCache(rate);
-                    return pricingCache;
+                    return new FixedPricingCache(rate);
                 }
                 else
                 {
-                    var pricingCache = new PricingCache(_priceDatabase, _webMarketDataWebService, _storeService,
+                    return new PricingCache(_priceDatabase, _marketDataWebService, _storeService,
                         AddLatestTime, asset);
-                    return pricingCache;
                 }
             });
         }
@@ -241,7 +240,7 @@ namespace ValtaVik.Services.MarketDataService
                     return true;
                 }
 
-                if (firstCurrency == "GBX" && secondCurrency == "GBP")
+                if (firstCurrency == CurrencyCode.GBX && secondCurrency == CurrencyCode.GBP)
                 {
                     rate = 0.01;
                     return true;

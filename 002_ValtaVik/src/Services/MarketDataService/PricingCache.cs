@@ -21,7 +21,7 @@ namespace ValtaVik.Services.MarketDataService
     public class PricingCache : IPricingCache
     {
         private readonly IPriceDatabase _priceDatabase;
-        private readonly IMarketDataWebService _webMarketDataWebService;
+        private readonly IMarketDataWebService _marketDataWebService;
         private readonly IStoreService _storeService;
         private readonly Action<DateTime> _updateLatestPriceTime;
         private readonly string _assetCode;
@@ -43,11 +43,11 @@ namespace ValtaVik.Services.MarketDataService
         /// </summary>
         private ManualResetEventSlim _initializedFromDatabase = new ManualResetEventSlim(false);
 
-        public PricingCache(IPriceDatabase priceDatabase, IMarketDataWebService webMarketDataService,
+        public PricingCache(IPriceDatabase priceDatabase, IMarketDataWebService marketDataWebService,
             IStoreService storeService, Action<DateTime> updateLatestPriceTime, string assetCode)
         {
             _priceDatabase = priceDatabase;
-            _webMarketDataWebService = webMarketDataService;
+            _marketDataWebService = marketDataWebService;
             _storeService = storeService;
             _updateLatestPriceTime = updateLatestPriceTime;
             _assetCode = assetCode;
@@ -125,7 +125,7 @@ namespace ValtaVik.Services.MarketDataService
             try
             {
                 Log.Info($"We will get remaining days for {_assetCode} from server ({serverFromDate.ToUserDate()}-{toDate.ToUserDate()}", nameof(GetPrices));
-                var serverPrices = await _webMarketDataWebService.GetPrices(_assetCode, serverFromDate, toDate);
+                var serverPrices = await _marketDataWebService.GetPrices(_assetCode, serverFromDate, toDate);
                 // Must run before the loop, because the loop reads from _cachedHistoricalPrices,
                 // not from serverPrices.
                 await PersistServerPrices(serverPrices);
@@ -245,14 +245,14 @@ namespace ValtaVik.Services.MarketDataService
                 }
                 else
                 {
-                    tasks.Add(_webMarketDataWebService.GetPrices(_assetCode,
+                    tasks.Add(_marketDataWebService.GetPrices(_assetCode,
                         DateTimeExtensions.Yesterday, DateTimeExtensions.Yesterday));
                 }
                 // Live prices are requested only for premium subscribers and never for codes
                 // starting with "FOREX".
                 if (_storeService.IsPremiumSubscription.Value && !_assetCode.StartsWith("FOREX"))
                 {
-                    tasks.Add(_webMarketDataWebService.GetLivePrice(_assetCode));
+                    tasks.Add(_marketDataWebService.GetLivePrice(_assetCode));
                 }
 
                 if (tasks.Any())
@@ -260,14 +260,14 @@ namespace ValtaVik.Services.MarketDataService
                     // Whichever task finishes first is applied first. The gate keeper discards any
                     // older point pushed afterwards.
                     var first = await Task.WhenAny(tasks);
-                    rx(first);
+                    ApplyLatestPrices(first);
                     if (tasks.Count > 1)
                     {
                         // Only exists when both tasks were added: the one that did not finish
                         // first is applied once it does.
                         var second = first == tasks[0] ? tasks[1] : tasks[0];
                         await second;
-                        rx(second);
+                        ApplyLatestPrices(second);
                     }
                 }
 
@@ -278,7 +278,7 @@ namespace ValtaVik.Services.MarketDataService
             }
         }
 
-        private void rx(Task<List<PricePoint>> task)
+        private void ApplyLatestPrices(Task<List<PricePoint>> task)
         {
             // A faulted task throws on Result, which the catch below logs.
             if (!task.IsCompleted)
@@ -295,7 +295,7 @@ namespace ValtaVik.Services.MarketDataService
             }
             catch (Exception e)
             {
-                Log.Error("Got exception updating latest price", e,$"{nameof(UpdatePrice)}");
+                Log.Error("Got exception updating latest price", e,nameof(UpdatePrice));
             }
         }
     }

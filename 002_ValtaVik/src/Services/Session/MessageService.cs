@@ -74,7 +74,7 @@ namespace ValtaVik.Services.Session
             
             // The unread count is re-read from the database instead of adding this batch, so
             // duplicates that were not inserted are not counted twice.
-            _unreadMessages.Value = await _database.GetUnreadMessages();
+            _unreadMessages.Value = await _database.GetUnreadMessageCount();
 
             // Only the messages of the batch that were not stored before are pushed to subscribers.
             foreach (var message in createdMessages)
@@ -101,7 +101,7 @@ namespace ValtaVik.Services.Session
         public async Task MarkAllAsRead()
         {
             await _database.MarkMessagesAsRead();
-            _unreadMessages.Value = await _database.GetUnreadMessages();
+            _unreadMessages.Value = await _database.GetUnreadMessageCount();
         }
 
         private MessageModel ToMessage(ValtaVik.Database.Application.Message message)
