@@ -269,9 +269,11 @@ namespace ValtaVik.Models
                     return false;
                 }
                 
-                if (isNew) _sessionService.TrackEvent("Created new asset", AssetCategory);
                 if(isNew)
+                {
+                    _sessionService.TrackEvent("Created new asset", AssetCategory);
                     _historicalData = new AssetHistoricalData(_marketDataService, _settings, this);
+                }
                 
                 if (updateTodayValuation)
                 {

@@ -166,15 +166,7 @@ namespace ValtaVik.ViewModels
             // prompt; it is started here instead.
             if (IsDataInit)
             {
-                if (IsFaceIdEnable)
-                {
-                    OnUseFaceIdCommandTapped();
-                }
-
-                if (IsTouchIdEnable)
-                {
-                    OnUseTouchIdCommandTapped();
-                }
+                StartBiometricLogin();
             }
 
             PinCode = string.Empty;
@@ -188,6 +180,14 @@ namespace ValtaVik.ViewModels
         {
             base.OnNavigatedTo(parameters);
 
+            StartBiometricLogin();
+
+            // Set last so typing can auto-submit only after any biometric prompt has started.
+            IsDataInit = true;
+        }
+
+        void StartBiometricLogin()
+        {
             if (IsFaceIdEnable)
             {
                 OnUseFaceIdCommandTapped();
@@ -197,9 +197,6 @@ namespace ValtaVik.ViewModels
             {
                 OnUseTouchIdCommandTapped();
             }
-
-            // Set last so typing can auto-submit only after any biometric prompt has started.
-            IsDataInit = true;
         }
 
         async void OnLoginCommandTapped(bool showError = true)
